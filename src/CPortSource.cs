@@ -1,0 +1,85 @@
+using System;
+
+using NHibernate;
+using Iesi.Collections;
+
+using Solvorio.Common;
+using Solvorio.Kernel;
+using Solvorio.CommonWin;
+
+namespace Solvorio.Flour
+{
+    #region CPortSource
+    public class CPortSource : CPersistable
+    {
+        #region Constructors
+
+        public CPortSource() { }
+
+        #endregion Constructors
+
+        #region Methods
+
+        /// <summary>
+        /// Returns null when no source has this code. More than one match makes UniqueResult throw.
+        /// </summary>
+        public static CPortSource GetSourceCode(int xDocNo)
+        {
+            DBSession dbs = new DBSession();
+            try
+            {
+                CPortSource src = (CPortSource)dbs.Session.CreateQuery("From CPortSource d Where d.Code=:xCode")
+                    .SetInt32("xCode", xDocNo).UniqueResult();
+                return src;
+            }
+            finally
+            {
+                dbs.Close();
+            }
+        }
+
+        #endregion Methods
+
+        #region Properties
+
+        public int Code
+        {
+            get { return code; }
+            set { code = value; }
+        }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; }
+        }
+
+        /// <summary>
+        /// Requires a name and a nonzero code. The duplicate-code check runs only for new records,
+        /// so an edit can change the code to one already in use.
+        /// </summary>
+        public override void Save()
+        {
+            if (BehOther.Empty(Name))
+                throw new Exception("لطفا  نام مبدا را وارد کنيد");
+
+            if (Code == 0)
+                throw new Exception("كد  وارد نشده است");
+
+            if (IsNew && GetSourceCode(Code) != null)
+                throw new Exception("كد تكراري است");
+
+
+            base.Save();
+        }
+
+        #endregion Properties
+
+        #region Fields
+
+        int code;
+        string name;
+        #endregion Fields
+    }
+    #endregion CPortSource
+}

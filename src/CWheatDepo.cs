@@ -1,0 +1,56 @@
+using System;
+using Solvorio.Common;
+using NHibernate;
+
+namespace Solvorio.Flour
+{
+    /// <summary>
+    /// Depot where wheat is unloaded. Code must be non-zero and unique among depots.
+    /// </summary>
+    public class CWheatDepo : CPersistable
+    {
+        public int Code { get; set; }
+        public string Name { get; set; }
+        /// <summary>
+        /// The cast throws if xType maps to an entity other than a depot.
+        /// </summary>
+        public static CWheatDepo GetX(Type xType, int xID)
+        {
+            DBSession dbs = new Solvorio.Common.DBSession();
+            CWheatDepo odepot = (CWheatDepo)dbs.Get(xType, xID);
+            dbs.Close();
+            return odepot;
+        }
+        public override void Save()
+        {
+            if (BehOther.Empty(Name)) throw new Exception("لطفا  محل تخليه را وارد کنيد");
+            if (Code == 0) throw new Exception("كد  وارد نشده است"); ;
+            // Uniqueness is checked only for new depots, so editing an existing depot's code to a
+            // taken value is not caught here.
+            if (IsNew && GetSourceCode(Code) != null) throw new Exception("كد تكراري است"); ;
+
+            base.Save();
+        }
+       
+        /// <summary>
+        /// Finds the depot with this code, or returns null. More than one match makes UniqueResult
+        /// throw.
+        /// </summary>
+        public static CWheatDepo GetSourceCode(int xDocNo)
+        {
+            DBSession dbs = new DBSession();
+            try
+            {
+                CWheatDepo wheatDepo = (CWheatDepo)dbs.Session.CreateQuery("From CWheatDepo d Where d.Code=" + System.Convert.ToString(xDocNo)).UniqueResult();
+                if (wheatDepo == null) return null;
+                return wheatDepo;
+            }
+            finally
+            {
+                dbs.Close();
+            }
+        }
+
+
+    }
+}
