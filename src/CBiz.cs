@@ -194,7 +194,7 @@ namespace Solvorio.Flour
                     and ci.DocDate >= :xDate and w.DateTime1 >= :xDate and w.Weigh2=0 
                     and ci.CargoMgnStatus & :xNPND <> 0 ) 
                     order by DocDate ")
-                    .SetInt32("xEntered", (int)ECargoStatus.ENTERED)
+                    .SetInt32("xEntered", (int)ECargoStatus.Entered)
                     .SetInt32("xREJECT", (int)ECargoMgntStatus.REJECT)
                     .SetInt32("xNPND", (int)ECargoMgntStatus.WheatPND)
                     .SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()))

@@ -63,7 +63,7 @@ namespace Solvorio.Flour
             {
                 // Errors are shown in a message box and not rethrown. The transaction is left
                 // without commit or rollback.
-                Solvorio.CommonWin.BehWinForms.Msg(MsgKind.ERROR, ex.Message);
+                Solvorio.CommonWin.BehWinForms.Msg(MsgKind.Error, ex.Message);
             }
         }
         public static CCarrier New()

@@ -154,7 +154,7 @@ namespace Solvorio.Flour
                                                 "                               and ppi.PortPermit.Validation=:xValid \r\n " +
                                                 "                               and ppi.RejectWeigh>0\r\n " +
                                                 "                               and  ppi.InvoiceItem.SaleDoc.ID= :xInvoiceID")
-                                          .SetInt32("xValid", (int)EPortPermitValidation.active)
+                                          .SetInt32("xValid", (int)EValidation.Valid)
                                           .SetInt32("xInvoiceID", this.ID).List();
             return resultList;
         }
@@ -171,7 +171,7 @@ namespace Solvorio.Flour
                                             "                               and ppi.InvoiceItem.SaleDoc.IsIdle=0 \r\n" +
                                             "                               and ppi.PortPermit.Validation=:xValid  \r\n " +
                                             "                               and ppi.RejectWeigh>0 ")
-                                      .SetInt32("xValid", (int)EPortPermitValidation.active)
+                                      .SetInt32("xValid", (int)EValidation.Valid)
                                       .List();
             dbs.Close();
             return resultList;

@@ -23,6 +23,8 @@ namespace Solvorio.Flour {
 			// managers through the callbacks below.
 			CGoodMgr.Instance().RegisterDocInfo(new CGoodDocRefInfo(typeof(CWheatDoc), "UnGovWheatDoc", " حواله ورود در سيستم آسياباني ", new CGoodDocRefInfo.GetDocListCallback(GetUnGovWheatDoc)));
 			CKernelMgr.Instance().RegisterDocInfo(new CDocInfo(typeof(CWheatRcvDoc), "WheatRcvDoc", " خريد گندم", new CDocInfo.GetDocListCallback(GetWheatRcvDocs)));
+			CSaleMgr.Instance().GoodFactory = new CFlourGoodFactory();
+			CSaleMgr.Instance().DocTypeFactory = new CSaleDocTypeFactory();
 		
 		}
 
@@ -43,6 +45,7 @@ namespace Solvorio.Flour {
 		public IFlourGoodFactory FlourGoodFactory{		
 			get{return (IFlourGoodFactory)CSaleMgr.Instance().GoodFactory;}
 		}	
+		public IFlourCustomerFactory CustomerFactory { get; } = new CFlourCustomerFactory();
 
 		#region Mixxed statuss handling
 		public static void SetSaleDocMixedStatus(EMixedStatus value, IFlourSaleDoc saledoc) {
@@ -589,7 +592,7 @@ namespace Solvorio.Flour {
                     pp.Validation=:xValid   and 
                     sdi.SaleDoc.ID = :xID
                     ")
-					   .SetInt32("xValid", (int)EPortPermitValidation.VALID)
+					   .SetInt32("xValid", (int)EValidation.Valid)
 					   .SetInt32("xID", xID)
 					   .List();
 			if (lst.Count > 0) return true;
@@ -605,7 +608,7 @@ namespace Solvorio.Flour {
 			// items; the caller owns the session and must close it.
 			IList lst = xdbs.Session.CreateQuery(@"from CPortPermitItem ppi , CSaleDocItem sdi 
                     where ppi.PortPermit.Validation=:xValid and isnull(ppi.OrderItem,ppi.InvoiceItem) = sdi and sdi.SaleDoc.ID = :xID")
-					   .SetInt32("xValid", (int)EPortPermitValidation.VALID)
+					   .SetInt32("xValid", (int)EValidation.Valid)
 					   .SetInt32("xID", xID)
 					   .List();
 			if (lst.Count > 0) return true;

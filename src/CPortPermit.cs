@@ -224,8 +224,8 @@ namespace Solvorio.Flour
           
  
         }
-        private Iesi.Collections.Generic.ISet<CPortPermitItem> items;
-        public Iesi.Collections.Generic.ISet<CPortPermitItem> Items
+        private ISet<CPortPermitItem> items;
+        public ISet<CPortPermitItem> Items
         {
             get
             {

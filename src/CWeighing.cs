@@ -4,7 +4,7 @@ using System.Linq;
 using Solvorio.Person;
 using Solvorio.Common;
 using Solvorio.Customer;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using Solvorio.Sale;
 using Solvorio.Kernel;
 using Solvorio.AccessControl;

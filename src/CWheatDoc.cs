@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 using Solvorio.Common;
@@ -350,7 +351,7 @@ namespace Solvorio.Flour
 		public ISet<CWheatRcvDoc> WheatRcvDocs
         {
 			// Created lazily so callers never see a null set.
-			get{ return wheatRcvDocs ?? (wheatRcvDocs = new HashedSet<CWheatRcvDoc>()); }
+			get{ return wheatRcvDocs ?? (wheatRcvDocs = new HashSet<CWheatRcvDoc>()); }
 			set{ wheatRcvDocs=value; }
 		}
 
@@ -627,7 +628,7 @@ namespace Solvorio.Flour
 		{
 			DBSession dbs = new DBSession();
 			IList l = dbs.Session.CreateQuery("select count(w.ID) from CWheatRcvDoc w where w.WheatDoc.ID=:xwd and w.Validation="+
-				(int)EWheatRcvDocStatus.VALID+" ")
+				(int)EValidation.Valid+" ")
 				.SetInt32("xwd",this.ID).List();
 			dbs.Close();
 			
@@ -643,7 +644,7 @@ namespace Solvorio.Flour
 			DBSession dbs = new DBSession();
 			object result = dbs.Session.CreateQuery(
 				"select count(w.ID) from CWheatRcvDoc w where w.WheatDoc.ID=:xwd and w.Validation="
-                +(int)EWheatRcvDocStatus.INVALID).SetInt32("xwd", this.ID).UniqueResult();
+                +(int)EValidation.InValid).SetInt32("xwd", this.ID).UniqueResult();
 			dbs.Close();
             return result != null && ((long)result > 0);
 		}
@@ -658,7 +659,7 @@ namespace Solvorio.Flour
 			DBSession dbs = new DBSession();
 			try
 			{
-				dbs.Session.Delete("from CWheatRcvDoc where WheatDoc.ID=" + this.ID.ToString() + " and Validation=" + ((int)EWheatRcvDocStatus.INVALID).ToString());
+				dbs.Session.Delete("from CWheatRcvDoc where WheatDoc.ID=" + this.ID.ToString() + " and Validation=" + ((int)EValidation.InValid).ToString());
 				dbs.Session.Delete("from CWheatDoc where ID=" + this.ID.ToString());
 				dbs.Commit();
 			}

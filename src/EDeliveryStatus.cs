@@ -3,7 +3,7 @@ using Solvorio.Common;
 using Solvorio.Customer;
 using Solvorio.Person;
 using Solvorio.Tree;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 
 namespace Solvorio.Flour
 {
@@ -13,7 +13,8 @@ namespace Solvorio.Flour
     [Flags]
     public enum EDeliveryStatus
     {
-        New = 8, Deliverable = 1, Delivered = 2, Suspend = 4
+        New = 8, Deliverable = 1, Delivered = 2, Suspend = 4,
+        PartiallyDelivered = Deliverable // part delivered: still deliverable
     }
 
 }

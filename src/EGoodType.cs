@@ -3,7 +3,7 @@ using Solvorio.Common;
 using Solvorio.Customer;
 using Solvorio.Person;
 using Solvorio.Tree;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using Solvorio.Good;
 
 namespace Solvorio.Flour

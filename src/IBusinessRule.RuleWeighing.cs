@@ -9,7 +9,7 @@ using Solvorio.Sale;
 using Solvorio.Good;
 using Solvorio.Tree;
 using Solvorio.Kernel;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using System.Collections;
 using Solvorio.WheatSupplier; 
 using Solvorio.SaleGood;

@@ -1,0 +1,11 @@
+using System;
+
+namespace Solvorio.Common
+{
+    public class CException : Exception
+    {
+        public CException(string xMessage) : base(xMessage)
+        {
+        }
+    }
+}

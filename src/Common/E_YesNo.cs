@@ -1,0 +1,7 @@
+namespace Solvorio.Common
+{
+    public enum E_YesNo
+    {
+        Yes = 1
+    }
+}

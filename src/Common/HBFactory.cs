@@ -1,0 +1,78 @@
+using System;
+using System.Data;
+using System.IO;
+using NHibernate;
+using NHibernate.Cfg;
+using NHibernate.Tool.hbm2ddl;
+
+namespace Solvorio.Common
+{
+    /// <summary>
+    /// The single NHibernate configuration and session factory: hibernate.cfg.xml beside the
+    /// assembly plus every mapping embedded in it.
+    /// </summary>
+    public class HBFactory
+    {
+        static HBFactory _instance;
+        private Configuration configuration;
+        private ISessionFactory sessionFactory;
+
+        /// <summary>
+        /// When set before the first Instance(), replaces the connection string of hibernate.cfg.xml.
+        /// </summary>
+        public static string ConnectionString { get; set; }
+
+        protected HBFactory()
+        {
+            configuration = new Configuration();
+            string cfgFile = Path.Combine(Path.GetDirectoryName(typeof(HBFactory).Assembly.Location), "hibernate.cfg.xml");
+            configuration.Configure(cfgFile);
+            if (!ConnectionString.Empty())
+                configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, ConnectionString);
+            configuration.AddAssembly(typeof(HBFactory).Assembly);
+            sessionFactory = configuration.BuildSessionFactory();
+            using (ISession s = sessionFactory.OpenSession())
+            {
+                IDbCommand cmd = s.Connection.CreateCommand();
+                cmd.CommandText = "PRAGMA journal_mode=WAL";
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        public static HBFactory Instance()
+        {
+            if (_instance == null) _instance = new HBFactory();
+            return _instance;
+        }
+
+        public ISession OpenSession()
+        {
+            return sessionFactory.OpenSession();
+        }
+
+        /// <summary>
+        /// What DBOpr needs to run plain SQL against the same database.
+        /// </summary>
+        public object Database
+        {
+            get { return sessionFactory; }
+        }
+
+        /// <summary>
+        /// Creates the missing tables and columns of every mapped class.
+        /// </summary>
+        public void UpdateSchema()
+        {
+            new SchemaUpdate(configuration).Execute(false, true);
+        }
+
+        public DateTime GetSQLDateTime()
+        {
+            using (ISession s = sessionFactory.OpenSession())
+            {
+                string now = (string)s.CreateSQLQuery("select datetime('now','localtime')").UniqueResult();
+                return DateTime.Parse(now, System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
+    }
+}

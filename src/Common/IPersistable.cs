@@ -1,0 +1,7 @@
+namespace Solvorio.Common
+{
+    public interface IPersistable
+    {
+        bool IsNew { get; }
+    }
+}

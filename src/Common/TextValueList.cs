@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Solvorio.Common
+{
+    public class TextValueList : List<TextValue>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvorio.Good
+{
+    /// <summary>
+    /// A node of the goods tree.
+    /// </summary>
+    public interface IGoodNode
+    {
+    }
+}

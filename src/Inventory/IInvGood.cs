@@ -1,0 +1,11 @@
+using System;
+
+namespace Solvorio.Inventory
+{
+    /// <summary>
+    /// A good that is kept in stock.
+    /// </summary>
+    public interface IInvGood
+    {
+    }
+}

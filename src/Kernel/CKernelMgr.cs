@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using Solvorio.Common;
+
+namespace Solvorio.Kernel
+{
+    /// <summary>
+    /// Kernel settings and services: registered document kinds, the current fiscal year, the
+    /// default place and the daily ledger books.
+    /// </summary>
+    public class CKernelMgr
+    {
+        static CKernelMgr _instance;
+        private readonly Dictionary<string, CDocInfo> docInfos = new Dictionary<string, CDocInfo>();
+
+        protected CKernelMgr()
+        {
+        }
+
+        public static CKernelMgr Instance()
+        {
+            if (_instance == null) _instance = new CKernelMgr();
+            return _instance;
+        }
+
+        public void RegisterDocInfo(CDocInfo xDocInfo)
+        {
+            docInfos[xDocInfo.Name] = xDocInfo;
+        }
+
+        public CDocInfo GetDocInfo(string xName)
+        {
+            CDocInfo info;
+            return docInfos.TryGetValue(xName, out info) ? info : null;
+        }
+
+        public CYear CurrentYear
+        {
+            get
+            {
+                string today = BehDateTime.ShamsiToday();
+                return new CYear(BehDateTime.getFirstDayOfYear(today), BehDateTime.getLastDayOfYear(today));
+            }
+        }
+
+        public bool UsePlace { get; set; }
+
+        public CPlace DefaultPlace { get; set; }
+
+        /// <summary>
+        /// The ledger book of xDate, read in its own session. A missing book is returned new and
+        /// unsaved: the rows that use it save it with them (cascade), inside the caller's
+        /// transaction, because a second writing session would be locked out by the caller's one.
+        /// </summary>
+        public CGenLd GetGenLd(string xDate)
+        {
+            DBSession dbs = new DBSession();
+            try
+            {
+                CGenLd genLd = dbs.Session.CreateQuery("from CGenLd g where g.Date = :xDate")
+                    .SetString("xDate", xDate).SetMaxResults(1).UniqueResult<CGenLd>();
+                if (genLd != null) return genLd;
+            }
+            finally
+            {
+                dbs.Close();
+            }
+            CGenLd newGenLd = new CGenLd();
+            newGenLd.Date = xDate;
+            return newGenLd;
+        }
+    }
+}

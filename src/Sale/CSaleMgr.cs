@@ -1,0 +1,39 @@
+using System;
+
+namespace Solvorio.Sale
+{
+    /// <summary>Sale module singleton: the goods factory and the sale document types installed by the business module.</summary>
+    public class CSaleMgr
+    {
+        private static CSaleMgr instance;
+        private CSaleDocTypeFactory docTypeFactory = new CSaleDocTypeFactory();
+        private double taxPercent = 9;
+
+        protected CSaleMgr()
+        {
+        }
+
+        public static CSaleMgr Instance()
+        {
+            if (instance == null)
+                instance = new CSaleMgr();
+            return instance;
+        }
+
+        public ISaleGoodFactory GoodFactory { get; set; }
+
+        /// <summary>Never null: setting null puts back the framework's own types.</summary>
+        public CSaleDocTypeFactory DocTypeFactory
+        {
+            get { return docTypeFactory; }
+            set { docTypeFactory = value ?? new CSaleDocTypeFactory(); }
+        }
+
+        /// <summary>Tax (VAT) percent added to documents with HasTax.</summary>
+        public double TaxPercent
+        {
+            get { return taxPercent; }
+            set { taxPercent = value; }
+        }
+    }
+}
