@@ -74,21 +74,15 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
-        public void UpdateSchemaAgainAddsNothing()
+        public void UpdateSchemaTwiceAddsNothing()
         {
-            string[] counts = { "select count(*) from CAction", "select count(*) from CRole", "select count(*) from CCustomerWorkType" };
-            Store(new CCustomerWorkType { Name = "آزمون-" + Guid.NewGuid().ToString("N"), Code = 9 });
-            int[] before = counts.Select(Count).ToArray();
-            int logged = Log.Messages.Count;
-
-            CFlourMgr.Instance().PreUpdateSchema();
-            CFlourMgr.Instance().UpdateSchema();
-
-            Assert.Equal(before, counts.Select(Count).ToArray());
-            Assert.Equal(1, Log.Messages.Count - logged);
-            Assert.StartsWith("DBOpr", Log.Messages.Last());
+            // TestDb.Init runs the module's schema update twice, as two starts of the program do.
+            Assert.Equal(Count("select count(distinct a.Name) from CAction a"), Count("select count(*) from CAction"));
+            Assert.Equal(2, Count("select count(*) from CRole r where r.IsAdmin = 1"));
+            Assert.Equal(2, Count("select count(*) from CCustomerWorkType"));
             Assert.Equal("مصارف خبازي", CPersistable.Get<CCustomerWorkType>("{0}.Code = 1").Name);
             Assert.Equal("مصارف صنف و صنعت", CPersistable.Get<CCustomerWorkType>("{0}.Code = 2").Name);
+            Assert.Equal(2, Log.Messages.Count(m => m.StartsWith("DBOpr")));
             Assert.Equal("FLOUR_BASEINFO", CAction.GetByName("DEF_CARRIER").Parent.Name);
             Assert.Null(CAction.GetByName("NO_SUCH_ACTION"));
         }

@@ -10,8 +10,8 @@ using Xunit;
 namespace Solvorio.Flour.Tests
 {
     /// <summary>
-    /// One fresh SQLite file per test run, with the schema updated as the start does and a
-    /// signed-in user.
+    /// One fresh SQLite file per test run, with the schema updated as two starts of the program do
+    /// and a signed-in user.
     /// </summary>
     public static class TestDb
     {
@@ -23,8 +23,11 @@ namespace Solvorio.Flour.Tests
             string file = Path.Combine(Path.GetTempPath(), "flour-tests-" + Guid.NewGuid().ToString("N") + ".db");
             HBFactory.ConnectionString = "Data Source=" + file;
             HBFactory.Instance().UpdateSchema();
-            CFlourMgr.Instance().PreUpdateSchema();
-            CFlourMgr.Instance().UpdateSchema();
+            for (int start = 0; start < 2; start++)
+            {
+                CFlourMgr.Instance().PreUpdateSchema();
+                CFlourMgr.Instance().UpdateSchema();
+            }
             CAppUser user = new CAppUser { Name = "آزمون" };
             user.Save();
             AccessMgr.Instance().CurrentUser = user;
