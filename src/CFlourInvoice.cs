@@ -273,11 +273,10 @@ namespace Solvorio.Flour
                 }
                 else
                 {
-                    // The invoice link is cleared before the reject link, and the reject update
-                    // filters on InvoiceItem. Swapping the order would leave RejectInvoiceItem set
-                    // on rows that no longer match.
-                    xDbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null where OrderItem is not null and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
+                    // The reject link is cleared first: its update filters on InvoiceItem, so it
+                    // must run while InvoiceItem still points at this invoice's lines.
                     xDbs.Session.CreateQuery("update CPortPermitItem set RejectInvoiceItem=null where OrderItem is not null and RejectWeigh>0 and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
+                    xDbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null where OrderItem is not null and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
 
 
                 }
@@ -299,18 +298,18 @@ namespace Solvorio.Flour
 
                 if (RefSaleDoc != null)
                 {
-                    // The same rule holds here as in Save: clear InvoiceItem first, because the
-                    // RejectInvoiceItem update still matches on InvoiceItem.
+                    // The same rule holds here as in Save: clear RejectInvoiceItem first, because
+                    // its update matches on InvoiceItem.
                     DownToDraft(xdbs);
-                    xdbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null where OrderItem is not null and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
                     xdbs.Session.CreateQuery("update CPortPermitItem set RejectInvoiceItem=null where OrderItem is not null and RejectWeigh>0 and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
+                    xdbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null where OrderItem is not null and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
                 }
                 else
                 {
-                    xdbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null " +
-                                                 " where InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
                     xdbs.Session.CreateQuery("update CPortPermitItem set RejectInvoiceItem=null " +
                                                 "where  RejectWeigh>0 and InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
+                    xdbs.Session.CreateQuery("update CPortPermitItem set InvoiceItem=null " +
+                                                 " where InvoiceItem in (select sdi.ID from CSaleDocItem sdi where sdi.SaleDoc=" + this.ID + ")").ExecuteUpdate();
                 }
                 return base.Delete(xdbs);
             }

@@ -75,17 +75,17 @@ namespace Solvorio.Flour
                         
         }
 
-        public static CPortPermitItem Get(string cnd)
+        public static CMotherOrderItem Get(string cnd)
         {
             DBSession dbs = new DBSession();
             try
             {
                 // {0} in the condition stands for the query alias, as in "{0}.ID=5".
                 cnd = string.Format(cnd, "ppi");
-                CPortPermitItem p = dbs.Session.CreateQuery("from CMotherOrderItem ppi " +
+                CMotherOrderItem p = dbs.Session.CreateQuery("from CMotherOrderItem ppi " +
                     " where " + cnd)
                     .SetResultTransformer(NHibernate.Transform.Transformers.DistinctRootEntity)
-                    .SetMaxResults(1).UniqueResult<CPortPermitItem>();
+                    .SetMaxResults(1).UniqueResult<CMotherOrderItem>();
                 return p;
             }
             finally
