@@ -707,10 +707,10 @@ namespace Solvorio.Flour
 
                 foreach (CPortPermitItem item in Items)
                 {
-                    // The stock is looked up for the first Wheat-type good, not for the item's own
-                    // good. The same lookup is repeated for each item, and an empty list aborts
-                    // with the packing name in the message.
-                    stocks = CInventoryMgr.Instance().GetStocks(CFlourMgr.Instance().GetGoodByType(EGoodType.Wheat)[0]);
+                    // The stock is looked up for the first Flour-type good (flour enters stock on
+                    // it), not for the item's own good. The same lookup is repeated for each item,
+                    // and an empty list aborts with the packing name in the message.
+                    stocks = CInventoryMgr.Instance().GetStocks(CFlourMgr.Instance().GetGoodByType(EGoodType.Flour)[0]);
                     if (stocks.Count == 0)
                         throw new Exception("انباري براي كالاي " + item.SaleDocItem.Packing.Name + " تعريف نشده! ");
 
