@@ -29,6 +29,10 @@ namespace Solvorio.Common
             configuration.Configure(cfgFile);
             if (!ConnectionString.Empty())
                 configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, ConnectionString);
+            // Mono.Data.Sqlite runs "PRAGMA journal_mode=Delete" on every Open unless the
+            // connection string names a journal mode, which would undo WAL.
+            configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString,
+                configuration.GetProperty(NHibernate.Cfg.Environment.ConnectionString) + ";Journal Mode=WAL");
             configuration.AddAssembly(typeof(HBFactory).Assembly);
             sessionFactory = configuration.BuildSessionFactory();
             using (ISession s = sessionFactory.OpenSession())
@@ -64,6 +68,18 @@ namespace Solvorio.Common
         public void UpdateSchema()
         {
             new SchemaUpdate(configuration).Execute(false, true);
+            // A weighing with no cargo keeps CargoID 0, never NULL: src's truck rule filters with
+            // "not ID in (select w.Cargo.ID from CWeighing w ...)", which a single NULL empties.
+            using (ISession s = sessionFactory.OpenSession())
+            {
+                IDbCommand cmd = s.Connection.CreateCommand();
+                foreach (string when in new[] { "INSERT", "UPDATE OF CargoID" })
+                {
+                    cmd.CommandText = "CREATE TRIGGER IF NOT EXISTS WeighingNoCargo" + when.Split(' ')[0] + " AFTER " + when
+                        + " ON Weighing WHEN new.CargoID IS NULL BEGIN UPDATE Weighing SET CargoID = 0 WHERE ID = new.ID; END";
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         public DateTime GetSQLDateTime()
