@@ -29,6 +29,11 @@ namespace Solvorio.Common
             configuration.Configure(cfgFile);
             if (!ConnectionString.Empty())
                 configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, ConnectionString);
+            // Mono.Data.Sqlite sets the journal mode on every open (Delete unless the connection
+            // string names one), which would take the file out of WAL again.
+            string cs = configuration.GetProperty(NHibernate.Cfg.Environment.ConnectionString);
+            if (cs.IndexOf("Journal Mode", StringComparison.OrdinalIgnoreCase) < 0)
+                configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, cs + ";Journal Mode=WAL");
             configuration.AddAssembly(typeof(HBFactory).Assembly);
             sessionFactory = configuration.BuildSessionFactory();
             using (ISession s = sessionFactory.OpenSession())
