@@ -468,12 +468,12 @@ namespace Solvorio.Flour
                             throw new Exception("انباري براي كالاي " + this.Good.Name + " تعريف نشده! ");
                         CStock stock = stocks[0];
                         CInventoryMgr.Instance().CurrentStock = stock;
-                        // A new document is built on the first stock of the wheat good. An
-                        // existing, already saved document is replaced by a new one on the same
-                        // stock.
+                        // A new document is built on the first stock of the wheat good. A new
+                        // one that already has a stock is recreated on that stock; a saved one
+                        // is kept and amended.
                         if (InvDoc == null || (InvDoc.IsNew && InvDoc.Stock == null)) 
                             InvDoc = CInvDoc.New(EInvDocType.Input, stock, dbs);
-                        else if (!InvDoc.IsNew)
+                        else if (InvDoc.IsNew)
                             InvDoc = CInvDoc.New(EInvDocType.Input, InvDoc.Stock, dbs);
                         InvDoc.DocDate = DocDate;
                         InvDoc.Items.Clear();
@@ -593,7 +593,7 @@ namespace Solvorio.Flour
                             {
                                 // اگر حساب موجوی گاندم با حساب بستانکاران ازاد یکی نباشد اين قسمت به دوبار
                                 //  در سند تکرار می شود پس برای اين شرط اضافه شد
-                                if (CFlourMgr.Instance().GetFlourAccountWheatAmount.LogDocNo != CFlourMgr.Instance().GetFlourAccountCarrierDebt.LogDocNo)
+                                if (CFlourMgr.Instance().GetFlourAccountWheatAmount.LogDocNo == CFlourMgr.Instance().GetFlourAccountCarrierDebt.LogDocNo)
                                 {
                                     gldi = new CGenLdItem();
                                     gldi.RowNo = ++RowNoCounter;
