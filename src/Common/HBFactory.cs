@@ -29,14 +29,13 @@ namespace Solvorio.Common
             configuration.Configure(cfgFile);
             if (!ConnectionString.Empty())
                 configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, ConnectionString);
+            // Mono.Data.Sqlite sets the journal mode on every connection it opens (Delete unless the
+            // connection string names one), so WAL must be named there to last.
+            string cs = configuration.GetProperty(NHibernate.Cfg.Environment.ConnectionString);
+            if (cs.IndexOf("Journal Mode", StringComparison.OrdinalIgnoreCase) < 0)
+                configuration.SetProperty(NHibernate.Cfg.Environment.ConnectionString, cs + ";Journal Mode=WAL");
             configuration.AddAssembly(typeof(HBFactory).Assembly);
             sessionFactory = configuration.BuildSessionFactory();
-            using (ISession s = sessionFactory.OpenSession())
-            {
-                IDbCommand cmd = s.Connection.CreateCommand();
-                cmd.CommandText = "PRAGMA journal_mode=WAL";
-                cmd.ExecuteNonQuery();
-            }
         }
 
         public static HBFactory Instance()
