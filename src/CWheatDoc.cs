@@ -693,7 +693,7 @@ namespace Solvorio.Flour
                 // four characters are the year.
                 int nowYear = int.Parse(BehDateTime.M2S(HBFactory.Instance().GetSQLDateTime().Year, HBFactory.Instance().GetSQLDateTime().Month, HBFactory.Instance().GetSQLDateTime().Day).Substring(0, 4));
                 // Uses the highest number this year for the current kind. Year bounds run from
-                // year/01/01 to year/12/30. Numbers are compared as text, and the result must
+                // year/01/01 to year/12/30. Numbers compare as numbers (numeric column), and the result must
                 // parse as an integer. For example, a maximum of "41" gives 42, and no rows gives
                 // 1.
                 object o = dbs.Session.CreateQuery(
