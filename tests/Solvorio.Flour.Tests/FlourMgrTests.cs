@@ -16,7 +16,7 @@ namespace Solvorio.Flour.Tests
     {
         public FlourMgrTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static T Store<T>(T xObj)

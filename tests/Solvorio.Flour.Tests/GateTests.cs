@@ -17,7 +17,7 @@ namespace Solvorio.Flour.Tests
 
         public GateTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
             if (wheat != null) return;
             wheat = new CFlourGood { Name = "گندم C", Code = 9301, GoodType = EGoodType.Wheat };
             wheat.Save();

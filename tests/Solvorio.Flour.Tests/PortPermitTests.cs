@@ -22,7 +22,7 @@ namespace Solvorio.Flour.Tests
 
         public PortPermitTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
             if (flour != null) return;
             CGoodUnit kg = new CGoodUnit { Name = "كيلوگرم" };
             kg.Save();

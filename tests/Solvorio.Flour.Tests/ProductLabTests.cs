@@ -10,7 +10,7 @@ namespace Solvorio.Flour.Tests
     {
         public ProductLabTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static CFlourGood NewGood(string xName)

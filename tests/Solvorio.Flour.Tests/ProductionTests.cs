@@ -15,7 +15,7 @@ namespace Solvorio.Flour.Tests
 
         public ProductionTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         // The first good of a type (as src picks it), made with a stock holding it when there is none.

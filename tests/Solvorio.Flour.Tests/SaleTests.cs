@@ -18,7 +18,7 @@ namespace Solvorio.Flour.Tests
 
         public SaleTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static CFlourGood NewGood()

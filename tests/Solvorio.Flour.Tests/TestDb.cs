@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
@@ -10,16 +11,20 @@ using Xunit;
 namespace Solvorio.Flour.Tests
 {
     /// <summary>
-    /// One fresh SQLite file per test run, with the schema updated as two starts of the program do
-    /// and a signed-in user.
+    /// One fresh SQLite file per test class, with the schema updated as two starts of the program
+    /// do and a signed-in user, so one class's rows never reach another's queries.
     /// </summary>
     public static class TestDb
     {
-        static bool ready;
+        static Type owner;
 
-        public static void Init()
+        public static void Init(Type xOwner)
         {
-            if (ready) return;
+            if (owner == xOwner) return;
+            // A new database needs new singletons: the session factory and the module manager.
+            typeof(HBFactory).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(CFlourMgr).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Log.Messages.Clear();
             string file = Path.Combine(Path.GetTempPath(), "flour-tests-" + Guid.NewGuid().ToString("N") + ".db");
             HBFactory.ConnectionString = "Data Source=" + file;
             HBFactory.Instance().UpdateSchema();
@@ -31,7 +36,7 @@ namespace Solvorio.Flour.Tests
             CAppUser user = new CAppUser { Name = "آزمون" };
             user.Save();
             AccessMgr.Instance().CurrentUser = user;
-            ready = true;
+            owner = xOwner;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace Solvorio.Flour.Tests
     {
         public WeighingTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static CWeighing WeighIn(string xTruck, int xWeigh1)

@@ -12,7 +12,7 @@ namespace Solvorio.Flour.Tests
     {
         public WheatDocTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static CWheatSupplier Supplier()

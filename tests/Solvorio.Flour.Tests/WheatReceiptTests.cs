@@ -18,7 +18,7 @@ namespace Solvorio.Flour.Tests
 
         public WheatReceiptTests()
         {
-            TestDb.Init();
+            TestDb.Init(GetType());
         }
 
         static T Put<T>(T x)
