@@ -105,8 +105,7 @@ namespace Solvorio.Common
             DBSession dbs = new DBSession();
             try
             {
-                IList list = dbs.Session.CreateQuery(MakeQuery(xType, xCondition)).SetMaxResults(1).List();
-                return list.Count == 0 ? null : list[0];
+                return dbs.GetFirstResult(MakeQuery(xType, xCondition));
             }
             finally
             {

@@ -88,12 +88,11 @@ namespace Solvorio.Inventory
         }
 
         /// <summary>
-        /// Confirms the values (Confirm2), passing through the quantity confirmation, and saves.
+        /// Confirms the values (Confirm2) and saves.
         /// </summary>
         public void UpToConfirm(DBSession xDbs)
         {
             Validate(xDbs);
-            if (DocStatus == EDocStatus.Draft) DocStatus = EDocStatus.Confirmed;
             DocStatus = EDocStatus.Confirm2;
             xDbs.Save(this);
         }

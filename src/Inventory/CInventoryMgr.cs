@@ -28,27 +28,18 @@ namespace Solvorio.Inventory
         /// </summary>
         public IList<CStock> GetStocks(object xGood)
         {
-            int goodID = GoodID(xGood);
-            if (goodID == 0) return new List<CStock>();
+            CPersistable good = xGood as CPersistable;
+            if (good == null || good.IsNew) return new List<CStock>();
             DBSession dbs = new DBSession();
             try
             {
                 return dbs.Session.CreateQuery("select distinct s from CStock s join s.Goods g where g.ID = :xGoodID order by s.ID")
-                    .SetInt32("xGoodID", goodID).List<CStock>();
+                    .SetInt32("xGoodID", good.ID).List<CStock>();
             }
             finally
             {
                 dbs.Close();
             }
-        }
-
-        static int GoodID(object xGood)
-        {
-            if (xGood == null) return 0;
-            CPersistable persistable = xGood as CPersistable;
-            if (persistable != null) return persistable.ID;
-            System.Reflection.PropertyInfo id = xGood.GetType().GetProperty("ID");
-            return id == null ? 0 : Convert.ToInt32(id.GetValue(xGood, null));
         }
     }
 }
