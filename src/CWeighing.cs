@@ -630,7 +630,7 @@ namespace Solvorio.Flour
         /// <summary>
         /// DocNo, both diffs, Cargo, GoodGunnyCount, PrintCount, Validation and LastEdit are not
         /// copied. weigh2 is set through the field, so the Weigh2 setter does not recompute IsPort
-        /// on the copy.
+        /// on the copy; Split gives its clone the direction.
         /// </summary>
         public void Copy(CWeighing xCopyTo)
         {
@@ -677,6 +677,7 @@ namespace Solvorio.Flour
                 xClone.Comments = "شكسته شده از توزين "+docNo;
                 xClone.Person = this.Person;
                 xClone.weigh2 = weigh2;
+                xClone.IsPort = isPos;
                 int i = (isPos? weigh1: weigh2 )+ (int)(WeighOfLoad * percent);
                 // Rounds to the nearest 10, with halves going up: 16004 becomes 16000, and 16005
                 // becomes 16010.

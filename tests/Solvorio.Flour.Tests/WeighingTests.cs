@@ -99,6 +99,13 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void SplitOfAReceivingWeighingKeepsTheDirection()
+        {
+            CWeighing clone = WeighOut(WeighIn("33ب333-35", 31003), 11000).Split(0.5f);
+            Assert.False(CPersistable.Get<CWeighing>(clone.ID).IsPort);
+        }
+
+        [Fact]
         public void WeighDiffMovesTheHeavierOrLighterWeight()
         {
             CWeighing w = new CWeighing { Weigh1 = 10000, Weigh2 = 30050, Weigh2Diff = 50 };
