@@ -565,15 +565,11 @@ namespace Solvorio.Flour
                 invVoucherItemCulch = InvDocCulch.NewItem();
                 invVoucherItemCulch.Good = (IGood)CFlourMgr.Instance().GetGoodByType(EGoodType.Culch)[0];
                 invVoucherItemCulch.UnitID = Wheat.Unit.ID;
-                // GandomPakNashodeOfteMofid and NewAvgOftNaMofid are fields overwritten on each
-                // loop pass in GenerateDepoInfo. The by-product quantity therefore uses the values
-                // from the last silo processed. For example, 1000 times 4 gives 4000 after
-                // rounding.
-                invVoucherItemCulch.InputQty = Math.Round(GandomPakNashodeOfteMofid * NewAvgOftNaMofid);
-                invVoucherItemCulch.Qty = Math.Round(GandomPakNashodeOfteMofid * NewAvgOftNaMofid);
+                invVoucherItemCulch.InputQty = Math.Round(Estehsalat);
+                invVoucherItemCulch.Qty = Math.Round(Estehsalat);
                 InvDocCulch.Comments = " رسيد انبار استحصالات  گندم مرتبط با گزارش مصرفي شماره " + WheatConsumed.DocNo;
                 InvDocCulch.InvDocKindID = CFlourMgr.Instance().GetFlourINInvDocKindID();
-                invVoucherItemCulch.Amount = Math.Round(GandomPakNashodeOfteMofid * NewAvgOftNaMofid);
+                invVoucherItemCulch.Amount = Math.Round(Estehsalat);
                 InvDocCulch.Items.Add(invVoucherItemCulch);
                 InvDocCulch.UpToQtyConfirm(dbs);
                 InvDocCulch.IsSystemObj = true;
@@ -590,7 +586,7 @@ namespace Solvorio.Flour
             }
         }
 
-        private double FinalQtyAfter=0, GandomPakNashodeOfteMofid=0,  NewAvgOftNaMofid=0    ;
+        private double FinalQtyAfter=0, GandomPakNashodeOfteMofid=0,  NewAvgOftNaMofid=0, Estehsalat=0    ;
         public void GenerateDepoInfo(DBSession xDbs, Dictionary<int,double> xListOfDepo  )
         {
 
@@ -613,6 +609,7 @@ namespace Solvorio.Flour
                     throw new Exception ( "گندم جديدي وارد سيلوي- "+depo.Name+ "-   نشده لذا گزارش مصرف گندم ايجاد نشد  !");
                 if (recivedNewDoc[0] != null)
                 {
+                    CWheatDepoInfoes info = wheatConsumed.WheatDepoInfoes.Contains(this) ? wheatConsumed.NewDepoInfo() : this;
                     // Weighted average of the usable fraction, weighted by quantity: the silo's
                     // previous stock and the newly received wheat each count by their quantity.
                     // For example, 1000 at 3 plus 500 at 6 gives (3000 + 3000) / 1500 = 4. If both
@@ -639,19 +636,21 @@ namespace Solvorio.Flour
                     // Calculate  new sumQtyAfter
 
                     sumQtyAfter = (double.Parse((double.Parse(lastInfoDepo[0].ToString()) + double.Parse(recivedNewDoc[0].ToString())).ToString())) - (GandomPakNashodeOfteMofid);
-                    QtyAfter =Math.Round ( sumQtyAfter);
+                    info.QtyAfter =Math.Round ( sumQtyAfter);
                     // This field accumulates across every silo in the loop, so the wheat
                     // withdrawal document posts the total of the rounded per-silo quantities, not
                     // just the last one.
                     FinalQtyAfter += Math.Round( GandomPakNashodeOfteMofid);
+                    // The by-product is the unusable share of the gross wheat taken, over all silos.
+                    Estehsalat += GandomPakNashodeOfteMofid * NewAvgOftNaMofid / 100;
                     // Both setters pass the value through BehOther.ToPecentage, so the stored
                     // averages may differ from the raw computed values.
-                    OftMofidAvg = NewAvgOftMofid;
-                    OftNaMofidAvg = NewAvgOftNaMofid; 
+                    info.OftMofidAvg = NewAvgOftMofid;
+                    info.OftNaMofidAvg = NewAvgOftNaMofid; 
                     // Generate objInfoDepo
-                    WheatDepo = (CWheatDepo)CPersistable.Get(typeof(CWheatDepo), xIDDepo);
+                    info.WheatDepo = (CWheatDepo)CPersistable.Get(typeof(CWheatDepo), xIDDepo);
                     WheatConsumed = wheatConsumed;
-                    wheatConsumed.WheatDepoInfoes.Add(this);
+                    wheatConsumed.WheatDepoInfoes.Add(info);
 
 
                 }

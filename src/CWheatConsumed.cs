@@ -274,7 +274,7 @@ namespace Solvorio.Flour
                     throw new UIValidateException("", ex.Message);
                 }
             
-             // Every save adds a new depot-info entry built from xListOfDepo.
+             // Every save adds a depot-info entry for each silo of xListOfDepo.
              CWheatDepoInfoes depoInfo = NewDepoInfo();
              depoInfo.GenerateDepoInfo(xDbs, xListOfDepo);
              depoInfo.GenerateInvDoc(xDbs);

@@ -64,7 +64,8 @@ namespace Solvorio.Flour.Tests
             r.SaveSafe();
         }
 
-        static CWheatConsumed Consume(CWheatDepo xDepo, string xDate, double xKg)
+        // Line A takes xKg from xDepo; line B, when given, xKgB from xDepoB.
+        static CWheatConsumed Consume(CWheatDepo xDepo, string xDate, double xKg, CWheatDepo xDepoB = null, double xKgB = 0)
         {
             Good(EGoodType.Wheat); Good(EGoodType.Culch);
             Kind("WheatOUTInvDocKindID"); Kind("FlourINInvDocKindID");
@@ -75,7 +76,17 @@ namespace Solvorio.Flour.Tests
             ln.Percentage = 100;
             c.LineWheatDepoPercents.Add(ln);
             c.WheatConsumedAmountForLine1 = xKg;
-            c.Save(new Dictionary<int, double> { { xDepo.ID, xKg } });
+            var kg = new Dictionary<int, double> { { xDepo.ID, xKg } };
+            if (xDepoB != null)
+            {
+                var lnB = c.NewLine("B");
+                lnB.WheatDepo = xDepoB;
+                lnB.Percentage = 100;
+                c.LineWheatDepoPercents.Add(lnB);
+                c.WheatConsumedAmountForLine2 = xKgB;
+                kg.Add(xDepoB.ID, xKgB);
+            }
+            c.Save(kg);
             return c;
         }
 
@@ -143,13 +154,24 @@ namespace Solvorio.Flour.Tests
             Assert.Equal(EInvDocType.OUT, info.InvDocWheat.Type);
             Assert.Equal(EDocStatus.Confirmed, info.InvDocWheat.DocStatus);
             Assert.Equal(Kind("WheatOUTInvDocKindID"), info.InvDocWheat.InvDocKindID);
-            Assert.Equal(1000.0, info.InvDocCulch.Items.Single().Qty);
+            Assert.Equal(10.0, info.InvDocCulch.Items.Single().Qty);
             Assert.Equal(Good(EGoodType.Culch).ID, info.InvDocCulch.Items.Single().Good.ID);
 
             object[] last = CWheatDepoInfoes.LastInfoForDepo(depo.ID);
             Assert.Equal(new object[] { 500.0, 3.0, 2.0, c.DocDate }, last.Select(v => v is string ? v : (object)Convert.ToDouble(v)));
             Assert.Contains(c.GetWheatConsumedForLine("A"), l => l.WheatConsumed.ID == c.ID && l.WheatDepo.ID == depo.ID);
             Assert.DoesNotContain(c.GetWheatConsumedForLine("B"), l => l.WheatConsumed.ID == c.ID);
+        }
+
+        [Fact]
+        public void WheatConsumedOverTwoSilosKeepsEachBalanceAndTheByProduct()
+        {
+            CWheatDepo one = Depot(), two = Depot();
+            Receive(one, "1400/01/10", 1000, 3, 2);
+            Receive(two, "1400/01/10", 2000, 4, 3);
+            CWheatConsumed c = CPersistable.Get<CWheatConsumed>(Consume(one, null, 485, two, 950).ID);
+            Assert.Equal(new[] { 500.0, 1000.0 }, c.WheatDepoInfoes.OrderBy(i => i.WheatDepo.ID).Select(i => i.QtyAfter));
+            Assert.Equal(40.0, c.WheatDepoInfoes.Single(i => i.InvDocCulch != null).InvDocCulch.Items.Single().Qty);
         }
 
         [Fact]
