@@ -384,7 +384,6 @@ namespace Solvorio.Flour
             foreach (CAbstractSaleDocApx apx in Apxes)
             {
                 target.AddApx(apx.ApxRef, apx.Amount);
-                target.AddApx(apx.ApxRef, apx.Amount);
             }
             target.CalcTotalTaxAmount();
             target.DocStatus = EDocStatus.saled;

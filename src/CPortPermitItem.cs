@@ -240,7 +240,6 @@ namespace Solvorio.Flour
                 foreach (CAbstractSaleDocApx item in sob.Apxes)
                 {
                     inv.AddApx(item.ApxRef, item.Amount);
-                    inv.AddApx(item.ApxRef, item.Amount);
                 }
 
                 // The invoice is saved before the lines so that their invoice item links point to

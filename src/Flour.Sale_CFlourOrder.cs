@@ -65,11 +65,8 @@ namespace Solvorio.Flour
 
             newSaleDoc.Discount = this.Discount;
             newSaleDoc.HasTax = base.HasTax;
-            // Each appendix is added twice per loop pass, so every order appendix appears twice on
-            // the new document.
             foreach (CAbstractSaleDocApx apx in this.Apxes)
             {
-                newSaleDoc.AddApx(apx.ApxRef, apx.Amount);
                 newSaleDoc.AddApx(apx.ApxRef, apx.Amount);
             }
             // Tax is worked out after lines, discount and appendixes are all set, because it

@@ -283,6 +283,28 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void AppendixesCopiedOnce()
+        {
+            CFlourCustomer c = NewCustomer();
+            CFlourGood g = NewGood();
+            CFlourOrder o = NewDoc<CFlourOrder>(c, g, 2000);
+            CFlourInvoice retail = NewDoc<CFlourInvoice>(c, g, 900);
+            foreach (CAbstractSaleDoc d in new CAbstractSaleDoc[] { o, retail })
+            {
+                d.AddApx("كرايه", 1000);
+                d.Save();
+            }
+            Permit(Line(o, 2000), 1000, 0);
+            Assert.Single(Bulk(o).Apxes);
+            CPortPermitItem p = Permit(Line(o, 2000), 1000, 0);
+            Assert.Single(CPortPermitItem.CreateInvoice(new[] { p }, null, BehDateTime.ShamsiToday()).Apxes);
+            Permit(Line(retail, 900), 800, 50);
+            DBSession dbs = new DBSession();
+            Assert.Single(retail.ConvertTo(typeof(CFlourRejectInvoice), dbs).Apxes);
+            dbs.Commit();
+        }
+
+        [Fact]
         public void PermitRulesOnOrdersAndRetailInvoices()
         {
             CFlourCustomer c = NewCustomer();
