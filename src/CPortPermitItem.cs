@@ -206,6 +206,7 @@ namespace Solvorio.Flour
                             else
                             {
                                 barItem.PackCount -= item.RejectWeigh;
+                                ((CFlourSaleDocItem)barItem).ExportedQty -= item.RejectWeigh;
                             }
 
                             barItem.UnitAmount = item.SaleDocItem.UnitAmount;

@@ -49,7 +49,7 @@ namespace Solvorio.Flour.Tests
             }
         }
 
-        static T Sale<T>(double xBags) where T : CAbstractSaleDoc, IFlourSaleDoc
+        static T Sale<T>(double xBags, bool xLoose = false) where T : CAbstractSaleDoc, IFlourSaleDoc
         {
             T o = (T)CAbstractSaleDoc.NewSaleDoc(typeof(T));
             o.Customer = customer;
@@ -57,7 +57,7 @@ namespace Solvorio.Flour.Tests
             CAbstractSaleDocItem line = o.NewItem();
             line.Good = flour;
             line.Unit = flour.Unit;
-            line.Packing = packing;
+            line.Packing = xLoose ? null : packing;
             line.PackCount = xBags;
             line.UnitAmount = 100;
             o.Items.Add(line);
@@ -279,6 +279,15 @@ namespace Solvorio.Flour.Tests
             back.RejectFactorDelete();
             Assert.Null(CPortPermitItem.Get("{0}.ID=" + item.ID).RejectInvoiceItem);
             Assert.Null(CPersistable.Get<CFlourRejectInvoice>(reject.ID));
+        }
+
+        [Fact]
+        public void BillALooseLineWithReject()
+        {
+            CPortPermitItem item = WeighOutAndExit(Permit(WeighIn(), Sale<CFlourOrder>(1000, true), 20)).Items.Single();
+            item.RejectWeigh = 50;
+            CInvoice bill = CPortPermitItem.CreateInvoice(new List<CPortPermitItem> { item }, null, BehDateTime.ShamsiToday());
+            Assert.Equal(950, CPersistable.Get<CFlourInvoice>(bill.ID).Items.Single().Qty);
         }
 
         [Fact]
