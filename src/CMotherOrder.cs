@@ -247,13 +247,22 @@ namespace Solvorio.Flour
         }
 
         /// <summary>
-        /// Opens its own session and commits only after the whole save succeeds.
+        /// Opens its own session and commits only after the whole save succeeds; a failure rolls
+        /// back.
         /// </summary>
         public override void Save()
         {
             DBSession dbs = new DBSession();
-            Save(dbs);
-            dbs.Commit();
+            try
+            {
+                Save(dbs);
+                dbs.Commit();
+            }
+            catch
+            {
+                dbs.Rollback();
+                throw;
+            }
         }
 
         /// <summary>

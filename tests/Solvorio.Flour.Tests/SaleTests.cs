@@ -305,6 +305,23 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void RefusedMotherOrderLeavesTheDatabaseFree()
+        {
+            CMotherOrder m = CMotherOrder.New();
+            m.DocDate = BehDateTime.ShamsiToday();
+            m.Good = NewGood();
+            m.Customer = NewCustomer();
+            m.Qty = 1000;
+            m.Fee = 5000;
+            m.NewItem().CustomerID = m.Customer.ID;
+            m.NewItem();
+            foreach (CMotherOrderItem i in m.Items)
+                i.InputQtyToPackCount = 500;
+            Assert.Equal("Customer", Assert.Throws<UIValidateException>(() => m.Save()).FieldName);
+            NewCustomer();
+        }
+
+        [Fact]
         public void PermitRulesOnOrdersAndRetailInvoices()
         {
             CFlourCustomer c = NewCustomer();
