@@ -23,7 +23,16 @@ namespace Solvorio.Flour
 
         public IFlourCustomer GetXByCode(int xCode)
         {
-            return CPersistable.Get<CFlourCustomer>("{0}.Code=" + xCode);
+            DBSession dbs = new DBSession();
+            try
+            {
+                return dbs.Session.CreateQuery("from CFlourCustomer c where c.Code = :xCode")
+                    .SetInt32("xCode", xCode).SetMaxResults(1).UniqueResult<CFlourCustomer>();
+            }
+            finally
+            {
+                dbs.Close();
+            }
         }
     }
 }

@@ -33,9 +33,7 @@ namespace Solvorio.Flour
 
         /// <summary>
         /// A flat goods tree: the leaves matching xNodeCondition ({0} = node) whose good matches
-        /// xGoodCondition ({0} = good), in the goods' order, then the nodes above them. With no good
-        /// condition the leaves come in good-code order and every inner node matching xNodeCondition
-        /// follows too, so two empty conditions give the whole tree.
+        /// xGoodCondition ({0} = good), in the goods' order, then the nodes above them.
         /// </summary>
         public object GetTreeList(string xNodeCondition, string xGoodCondition)
         {
@@ -45,20 +43,10 @@ namespace Solvorio.Flour
                 List<CFlourGoodNode> result = new List<CFlourGoodNode>();
                 HashSet<int> added = new HashSet<int>();
                 IList<CFlourGoodLeaf> leaves = CPersistable.GetList<CFlourGoodLeaf>(dbs, xNodeCondition);
-                if (BehOther.Empty(xGoodCondition))
-                {
-                    foreach (CFlourGoodLeaf leaf in leaves.OrderBy(l => l.BizRef != null ? l.BizRef.Code : int.MaxValue))
-                        if (added.Add(leaf.ID)) result.Add(leaf);
-                    foreach (CFlourGoodNode node in CPersistable.GetList<CFlourGoodNode>(dbs, xNodeCondition))
-                        if (!(node is CFlourGoodLeaf) && added.Add(node.ID)) result.Add(node);
-                }
-                else
-                {
-                    foreach (CFlourGood good in CPersistable.GetList<CFlourGood>(dbs, xGoodCondition))
-                        foreach (CFlourGoodLeaf leaf in leaves)
-                            if (leaf.BizRef != null && leaf.BizRef.ID == good.ID && added.Add(leaf.ID))
-                                result.Add(leaf);
-                }
+                foreach (CFlourGood good in CPersistable.GetList<CFlourGood>(dbs, xGoodCondition))
+                    foreach (CFlourGoodLeaf leaf in leaves)
+                        if (leaf.BizRef != null && leaf.BizRef.ID == good.ID && added.Add(leaf.ID))
+                            result.Add(leaf);
                 int leafCount = result.Count;
                 for (int i = 0; i < leafCount; i++)
                     for (CFlourGoodNode p = result[i].Parent; p != null; p = p.Parent)
@@ -71,13 +59,9 @@ namespace Solvorio.Flour
             }
         }
 
-        /// <summary>
-        /// The tree nodes and leaves whose GoodType has a bit in common with xGoodTypes (EGoodType
-        /// flags): leaves first, in good-code order, then the nodes.
-        /// </summary>
         public IList GetGoodTreeForSpicificType(int xGoodTypes)
         {
-            return (IList)GetTreeList("{0}.GoodType & " + xGoodTypes + " <> 0", null);
+            return CFlourMgr.Instance().GetGoodTreeForSpicificType(xGoodTypes);
         }
     }
 }
