@@ -25,10 +25,6 @@ namespace Solvorio.Sale
         public double Discount { get; set; }
         public bool HasTax { get; set; }
 
-        /// <summary>Sum of the lines (Qty * UnitAmount less line discounts), set by CalcTotalTaxAmount.</summary>
-        public double TotalAmount { get; protected set; }
-        public double TaxAmount { get; protected set; }
-
         /// <summary>Amount to be paid, stored so lists can read it without the lines; set by CalcTotalTaxAmount.</summary>
         public double PersistPayableAmount { get; protected set; }
         public int AttachmentCount { get; set; }
@@ -127,7 +123,7 @@ namespace Solvorio.Sale
 
         /// <summary>
         /// Total of the lines, less the discount, plus the appendixes, plus tax when HasTax
-        /// (CSaleMgr.TaxPercent); stores TotalAmount, TaxAmount and PersistPayableAmount.
+        /// (CSaleMgr.TaxPercent); stores it as PersistPayableAmount.
         /// </summary>
         public void CalcTotalTaxAmount()
         {
@@ -142,9 +138,7 @@ namespace Solvorio.Sale
             foreach (CAbstractSaleDocApx a in Apxes)
                 apx += a.Amount;
             double net = total - Discount + apx;
-            TotalAmount = total;
-            TaxAmount = HasTax ? Math.Round(net * CSaleMgr.Instance().TaxPercent / 100, 2) : 0;
-            PersistPayableAmount = net + TaxAmount;
+            PersistPayableAmount = net + (HasTax ? Math.Round(net * CSaleMgr.Instance().TaxPercent / 100, 2) : 0);
         }
 
         /// <summary>A new document of the given type with this one's header, lines and appendixes.</summary>

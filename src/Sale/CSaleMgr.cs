@@ -22,18 +22,16 @@ namespace Solvorio.Sale
 
         public ISaleGoodFactory GoodFactory { get; set; }
 
-        /// <summary>Never null: setting null puts back the framework's own types.</summary>
         public CSaleDocTypeFactory DocTypeFactory
         {
             get { return docTypeFactory; }
-            set { docTypeFactory = value ?? new CSaleDocTypeFactory(); }
+            set { docTypeFactory = value; }
         }
 
         /// <summary>Tax (VAT) percent added to documents with HasTax.</summary>
         public double TaxPercent
         {
             get { return taxPercent; }
-            set { taxPercent = value; }
         }
     }
 }

@@ -234,7 +234,7 @@ namespace Solvorio.Flour.Tests
             o.PropagatePriceForAllFactors();
             inv = CPersistable.Get<CFlourInvoice>(inv.ID);
             Assert.Equal(250, Line(inv, 600).UnitAmount);
-            Assert.Equal(150000, inv.TotalAmount);
+            Assert.Equal(150000, inv.PersistPayableAmount);
         }
 
         [Fact]
