@@ -45,7 +45,9 @@ namespace Solvorio.Flour {
 		public IFlourGoodFactory FlourGoodFactory{		
 			get{return (IFlourGoodFactory)CSaleMgr.Instance().GoodFactory;}
 		}	
-		public IFlourCustomerFactory CustomerFactory { get; } = new CFlourCustomerFactory();
+		public IFlourCustomerFactory CustomerFactory{
+			get{return new CFlourCustomerFactory();}
+		}
 
 		#region Mixxed statuss handling
 		public static void SetSaleDocMixedStatus(EMixedStatus value, IFlourSaleDoc saledoc) {

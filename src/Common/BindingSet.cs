@@ -12,22 +12,22 @@ namespace Solvorio.Common
 
         public int Count { get { return items.Count; } }
         public bool IsReadOnly { get { return false; } }
-        public bool Add(T item) { return items.Add(item); }
-        void ICollection<T>.Add(T item) { items.Add(item); }
+        public bool Add(T xItem) { return items.Add(xItem); }
+        void ICollection<T>.Add(T xItem) { items.Add(xItem); }
         public void Clear() { items.Clear(); }
-        public bool Contains(T item) { return items.Contains(item); }
-        public void CopyTo(T[] array, int arrayIndex) { items.CopyTo(array, arrayIndex); }
-        public bool Remove(T item) { return items.Remove(item); }
-        public void ExceptWith(IEnumerable<T> other) { items.ExceptWith(other); }
-        public void IntersectWith(IEnumerable<T> other) { items.IntersectWith(other); }
-        public bool IsProperSubsetOf(IEnumerable<T> other) { return items.IsProperSubsetOf(other); }
-        public bool IsProperSupersetOf(IEnumerable<T> other) { return items.IsProperSupersetOf(other); }
-        public bool IsSubsetOf(IEnumerable<T> other) { return items.IsSubsetOf(other); }
-        public bool IsSupersetOf(IEnumerable<T> other) { return items.IsSupersetOf(other); }
-        public bool Overlaps(IEnumerable<T> other) { return items.Overlaps(other); }
-        public bool SetEquals(IEnumerable<T> other) { return items.SetEquals(other); }
-        public void SymmetricExceptWith(IEnumerable<T> other) { items.SymmetricExceptWith(other); }
-        public void UnionWith(IEnumerable<T> other) { items.UnionWith(other); }
+        public bool Contains(T xItem) { return items.Contains(xItem); }
+        public void CopyTo(T[] xArray, int xArrayIndex) { items.CopyTo(xArray, xArrayIndex); }
+        public bool Remove(T xItem) { return items.Remove(xItem); }
+        public void ExceptWith(IEnumerable<T> xOther) { items.ExceptWith(xOther); }
+        public void IntersectWith(IEnumerable<T> xOther) { items.IntersectWith(xOther); }
+        public bool IsProperSubsetOf(IEnumerable<T> xOther) { return items.IsProperSubsetOf(xOther); }
+        public bool IsProperSupersetOf(IEnumerable<T> xOther) { return items.IsProperSupersetOf(xOther); }
+        public bool IsSubsetOf(IEnumerable<T> xOther) { return items.IsSubsetOf(xOther); }
+        public bool IsSupersetOf(IEnumerable<T> xOther) { return items.IsSupersetOf(xOther); }
+        public bool Overlaps(IEnumerable<T> xOther) { return items.Overlaps(xOther); }
+        public bool SetEquals(IEnumerable<T> xOther) { return items.SetEquals(xOther); }
+        public void SymmetricExceptWith(IEnumerable<T> xOther) { items.SymmetricExceptWith(xOther); }
+        public void UnionWith(IEnumerable<T> xOther) { items.UnionWith(xOther); }
         public IEnumerator<T> GetEnumerator() { return items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return items.GetEnumerator(); }
     }

@@ -13,40 +13,40 @@ namespace Solvorio.Common
     /// </summary>
     public class BindingSetType<T> : IUserCollectionType
     {
-        public IPersistentCollection Instantiate(ISessionImplementor session, ICollectionPersister persister)
+        public IPersistentCollection Instantiate(ISessionImplementor xSession, ICollectionPersister xPersister)
         {
-            return new PersistentGenericSet<T>(session);
+            return new PersistentGenericSet<T>(xSession);
         }
 
-        public IPersistentCollection Wrap(ISessionImplementor session, object collection)
+        public IPersistentCollection Wrap(ISessionImplementor xSession, object xCollection)
         {
-            return new PersistentGenericSet<T>(session, (ISet<T>)collection);
+            return new PersistentGenericSet<T>(xSession, (ISet<T>)xCollection);
         }
 
-        public IEnumerable GetElements(object collection)
+        public IEnumerable GetElements(object xCollection)
         {
-            return (IEnumerable)collection;
+            return (IEnumerable)xCollection;
         }
 
-        public bool Contains(object collection, object entity)
+        public bool Contains(object xCollection, object xEntity)
         {
-            return ((ISet<T>)collection).Contains((T)entity);
+            return ((ISet<T>)xCollection).Contains((T)xEntity);
         }
 
-        public object IndexOf(object collection, object entity)
+        public object IndexOf(object xCollection, object xEntity)
         {
             return null;
         }
 
-        public object ReplaceElements(object original, object target, ICollectionPersister persister, object owner, IDictionary copyCache, ISessionImplementor session)
+        public object ReplaceElements(object xOriginal, object xTarget, ICollectionPersister xPersister, object xOwner, IDictionary xCopyCache, ISessionImplementor xSession)
         {
-            ISet<T> result = (ISet<T>)target;
+            ISet<T> result = (ISet<T>)xTarget;
             result.Clear();
-            foreach (T item in (IEnumerable)original) result.Add(item);
+            foreach (T item in (IEnumerable)xOriginal) result.Add(item);
             return result;
         }
 
-        public object Instantiate(int anticipatedSize)
+        public object Instantiate(int xAnticipatedSize)
         {
             return new BindingSet<T>();
         }
