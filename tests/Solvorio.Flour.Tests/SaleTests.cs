@@ -134,6 +134,7 @@ namespace Solvorio.Flour.Tests
             Assert.Equal(new double[] { 480, 1000 }, inv.Items.Select(i => i.Qty).OrderBy(q => q));
             Assert.Equal(EDeliveryStatus.Delivered, inv.DeliveryStatus);
             Assert.NotNull(Reload(p1).InvoiceItem);
+            Assert.NotNull(Reload(p2).RejectInvoiceItem);
 
             CBaseUser user = AccessMgr.Instance().CurrentUser;
             IList rows;
@@ -156,8 +157,11 @@ namespace Solvorio.Flour.Tests
             inv.IsIdle = true;
             inv.Save();
             Assert.Null(Reload(p1).InvoiceItem);
+            Assert.Null(Reload(p2).RejectInvoiceItem);
             Assert.Equal(1, Bulk(o).Delete());
-            Assert.Null(Reload(p2).InvoiceItem);
+            p2 = Reload(p2);
+            Assert.Null(p2.InvoiceItem);
+            Assert.Null(p2.RejectInvoiceItem);
         }
 
         static CBaseUser Kind2User()
@@ -318,23 +322,10 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
-        public void VoidAndDeleteClearRejectLinks()
+        public void RetailDeleteClearsRejectLink()
         {
-            CFlourCustomer c = NewCustomer();
-            CFlourOrder o = NewDoc<CFlourOrder>(c, NewGood(), 1000);
-            CPortPermitItem p = Permit(Line(o, 1000), 1000, 40);
-            CFlourInvoice inv = Bulk(o);
-            Assert.NotNull(Reload(p).RejectInvoiceItem);
-            inv.IsIdle = true;
-            inv.Save();
-            Assert.Null(Reload(p).RejectInvoiceItem);
-            Bulk(o).Delete();
-            p = Reload(p);
-            Assert.Null(p.RejectInvoiceItem);
-            Assert.Null(p.InvoiceItem);
-
-            CFlourInvoice retail = NewDoc<CFlourInvoice>(c, NewGood(), 500);
-            p = Permit(Line(retail, 500), 500, 30, EValidation.InValid);
+            CFlourInvoice retail = NewDoc<CFlourInvoice>(NewCustomer(), NewGood(), 500);
+            CPortPermitItem p = Permit(Line(retail, 500), 500, 30, EValidation.InValid);
             p.RejectInvoiceItem = Line(retail, 500);
             p.Save();
             Assert.Equal(1, retail.Delete());

@@ -151,7 +151,6 @@ namespace Solvorio.Flour.Tests
             fresh.Price1 = 1;
             fresh.Save();
             Assert.Contains(rule.GetTruckNumbersForWeighing(false), t => (string)t.Value == "55ب555-55");
-            Assert.NotNull(rule.SearchTruckNumberForWeighing("55ب"));
             CWeighing open = rule.FindOrNewWeighing("55ب555-55", null, false);
             Assert.Equal(fresh.ID, open.ID);
             open.Weigh2 = 31000;

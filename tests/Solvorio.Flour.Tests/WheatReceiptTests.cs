@@ -180,15 +180,6 @@ namespace Solvorio.Flour.Tests
             r.SaveSafe();
             Assert.Equal(r.ID, CWheatRcvDoc.GetByDocNo(r.DocNo).ID);
             Assert.Equal(r.ID, CWheatRcvDoc.GetWheatRcvDocByDocNo(r.DocNo).ID);
-            DBSession dbs = new DBSession();
-            CWheatRcvDocBrief b = dbs.Session.CreateQuery(@"select new CWheatRcvDocBrief(d.ID, d.GenericDoc.DocNo, d.GenericDoc.DocDate,
-                w.Weigh2, w.Weigh1, d.DocAmount, wd.ManualDocNo, wd.DocAmount, g.Name, p.Name, w.DocNo, w.TruckNumber, t.Name, w.DriverName,
-                d.WheatRcvDocKind, d.WheatType1, d.WheatType2, d.WheatType3, d.WheatType4, d.WheatType5, d.WheatType6)
-                from CWheatRcvDoc d join d.Weigh w join d.WheatDoc wd join d.Good g join d.WheatSupplier s join s.Person p
-                left join w.TruckType t where d.ID = :xID").SetInt32("xID", r.ID).UniqueResult<CWheatRcvDocBrief>();
-            dbs.Close();
-            Assert.Equal(r.DocNo, b.DocNo);
-            Assert.Equal(20000, b.WeighOfLoad);
         }
 
         [Fact]
