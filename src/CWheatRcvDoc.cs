@@ -559,7 +559,7 @@ namespace Solvorio.Flour
                         CPlace plc = null;
                         if (CKernelMgr.Instance().UsePlace) plc = CKernelMgr.Instance().DefaultPlace;
                         int RowNoCounter = 0;
-                        CGenLd genld = CKernelMgr.Instance().GetGenLd(DocDate);
+                        CGenLd genld = CKernelMgr.Instance().GetGenLd(dbs, DocDate);
                         
                         CGenLdItem gldi = new CGenLdItem();
                         gldi.RowNo = ++RowNoCounter;

@@ -48,23 +48,15 @@ namespace Solvorio.Kernel
         public CPlace DefaultPlace { get; set; }
 
         /// <summary>
-        /// The ledger book of xDate, read in its own session. A missing book is returned new and
-        /// unsaved: the rows that use it save it with them (cascade), inside the caller's
-        /// transaction, because a second writing session would be locked out by the caller's one.
+        /// The ledger book of xDate as the caller's session holds it (or saved it earlier). A
+        /// missing book is returned new and unsaved: the rows that use it save it with them
+        /// (cascade), inside the caller's transaction.
         /// </summary>
-        public CGenLd GetGenLd(string xDate)
+        public CGenLd GetGenLd(DBSession xDbs, string xDate)
         {
-            DBSession dbs = new DBSession();
-            try
-            {
-                CGenLd genLd = dbs.Session.CreateQuery("from CGenLd g where g.Date = :xDate")
-                    .SetString("xDate", xDate).SetMaxResults(1).UniqueResult<CGenLd>();
-                if (genLd != null) return genLd;
-            }
-            finally
-            {
-                dbs.Close();
-            }
+            CGenLd genLd = xDbs.Session.CreateQuery("from CGenLd g where g.Date = :xDate")
+                .SetString("xDate", xDate).SetMaxResults(1).UniqueResult<CGenLd>();
+            if (genLd != null) return genLd;
             CGenLd newGenLd = new CGenLd();
             newGenLd.Date = xDate;
             return newGenLd;

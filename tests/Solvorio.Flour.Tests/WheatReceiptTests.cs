@@ -216,6 +216,17 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void PropagateIntoReceiptWithLedger()
+        {
+            CWheatRcvDoc r = Receive(Truck());
+            r.Save();
+            CWheatDoc d = CWheatDoc.GetX(r.WheatDoc.ID);
+            d.BasePrice = 120;
+            d.PropagateCustomerOrPriceChange();
+            Balanced(CWheatRcvDoc.GetX(r.ID), 2400000);
+        }
+
+        [Fact]
         public void PopulateNeedsLabResultAnalysisAndDepot()
         {
             CWeighing w = Truck();
