@@ -6,9 +6,12 @@ namespace Solvorio.Inventory
 {
     /// <summary>
     /// One line of an inventory document: a quantity of a good in a unit, with its value.
+    /// Setting InputQty sets Qty to it (times QtyInVase * VaseInPack when the line has a packing).
     /// </summary>
     public class CInvDocItem : CPersistable
     {
+        private double inputQty;
+
         public CInvDoc InvDoc { get; set; }
         public IGood Good { get; set; }
         public CGoodUnit Unit { get; set; }
@@ -19,7 +22,16 @@ namespace Solvorio.Inventory
             set { Unit = CPersistable.Get<CGoodUnit>(value); }
         }
 
-        public double InputQty { get; set; }
+        public double InputQty
+        {
+            get { return inputQty; }
+            set
+            {
+                inputQty = value;
+                Qty = Packing == null ? value : value * Packing.QtyInVase * Packing.VaseInPack;
+            }
+        }
+
         public double Qty { get; set; }
         public double Amount { get; set; }
         public double UnitAmount { get; set; }

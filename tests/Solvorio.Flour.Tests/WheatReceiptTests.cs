@@ -210,6 +210,7 @@ namespace Solvorio.Flour.Tests
             back = CBagInvDoc.GetX(d.ID);
             Assert.Equal(invDocID, back.InvDoc.ID);
             Assert.Equal(150, back.InvDoc.Items.Single().InputQty);
+            Assert.Equal(150, back.InvDoc.Items.Single().Qty);
             Assert.Equal(0, back.Delete());
             Assert.Null(CBagInvDoc.GetX(d.ID));
             Assert.Null(CPersistable.Get<CInvDoc>(invDocID));
