@@ -96,6 +96,7 @@ namespace Solvorio.Common
 
         public static string GetNextDay(string xDate)
         {
+            if (xDate == "") return ShamsiToday();
             return M2S(S2MDateTime(xDate).Date.AddDays(1));
         }
 

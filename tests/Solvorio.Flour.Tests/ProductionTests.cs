@@ -204,6 +204,9 @@ namespace Solvorio.Flour.Tests
         {
             Good(EGoodType.Flour);
             var docs = new List<CProduction>();
+            Kind("FlourPortDocInvDocKindID"); Kind("FlourBagOutInvDocKindID");
+            Assert.Equal(BehDateTime.ShamsiToday(), CProduction.GetLastProductionDate());
+            Assert.Equal(BehDateTime.ShamsiToday(), CProduction.GetLastBagInvDocDate());
             foreach (string param in new[] { "FlourPortDocInvDocKindID", "FlourBagOutInvDocKindID" })
             {
                 DBSession dbs = new DBSession();
