@@ -3,6 +3,7 @@ using System.IO;
 using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
+using Solvorio.Sale;
 
 namespace Solvorio.Flour.Example
 {
@@ -17,6 +18,7 @@ namespace Solvorio.Flour.Example
             string file = Path.GetFullPath(xArgs.Length > 0 ? xArgs[0] : "example.db");
             HBFactory.ConnectionString = "Data Source=" + file;
             HBFactory.Instance().UpdateSchema();
+            CSaleMgr.Instance().UpdateSchema();
             CFlourMgr.Instance().PreUpdateSchema();
             CFlourMgr.Instance().UpdateSchema();
 

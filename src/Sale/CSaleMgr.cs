@@ -1,4 +1,5 @@
 using System;
+using Solvorio.AccessControl;
 
 namespace Solvorio.Sale
 {
@@ -34,6 +35,15 @@ namespace Solvorio.Sale
         {
             get { return taxPercent; }
             set { taxPercent = value; }
+        }
+
+        /// <summary>Finds or creates the sale module's admin role and its actions.</summary>
+        public void UpdateSchema()
+        {
+            AccessMgr mgr = AccessMgr.Instance();
+            mgr.CreateAdminRole("SALE", "مدير فروش");
+            CAction xSaleOperation = mgr.CreateAction("SALE", "SALEOPERATION", "عمليات فروش", null, false);
+            mgr.CreateAction("SALE", "VIEW_KIND2", "مشاهده فاكتور عمده فروشي", xSaleOperation, true);
         }
     }
 }

@@ -78,12 +78,13 @@ namespace Solvorio.Flour.Tests
         {
             // TestDb.Init runs the module's schema update twice, as two starts of the program do.
             Assert.Equal(Count("select count(distinct a.Name) from CAction a"), Count("select count(*) from CAction"));
-            Assert.Equal(2, Count("select count(*) from CRole r where r.IsAdmin = 1"));
+            Assert.Equal(3, Count("select count(*) from CRole r where r.IsAdmin = 1"));
             Assert.Equal(2, Count("select count(*) from CCustomerWorkType"));
             Assert.Equal("مصارف خبازي", CPersistable.Get<CCustomerWorkType>("{0}.Code = 1").Name);
             Assert.Equal("مصارف صنف و صنعت", CPersistable.Get<CCustomerWorkType>("{0}.Code = 2").Name);
             Assert.Equal(2, Log.Messages.Count(m => m.StartsWith("DBOpr")));
             Assert.Equal("FLOUR_BASEINFO", CAction.GetByName("DEF_CARRIER").Parent.Name);
+            Assert.Equal("SALEOPERATION", CAction.GetByName("CHANGED_SALEDOCITEM_PRICEORQTY").Parent.Name);
             Assert.Null(CAction.GetByName("NO_SUCH_ACTION"));
         }
 

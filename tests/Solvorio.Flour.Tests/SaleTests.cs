@@ -162,11 +162,8 @@ namespace Solvorio.Flour.Tests
 
         static CBaseUser Kind2User()
         {
-            CRole r = new CRole { System = "SALE", Title = "فروش عمده" };
-            r.Actions.Add(AccessMgr.Instance().CreateAction("SALE", "VIEW_KIND2", "مشاهده فاكتور عمده", null, true));
-            r.Save();
             CAppUser u = new CAppUser { Name = "فروش" };
-            u.Roles.Add(r);
+            u.Roles.Add(CPersistable.Get<CRole>("{0}.System = 'SALE' and {0}.IsAdmin = 1"));
             u.Save();
             return u;
         }

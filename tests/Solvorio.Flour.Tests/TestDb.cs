@@ -4,6 +4,7 @@ using System.Reflection;
 using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
+using Solvorio.Sale;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -30,6 +31,7 @@ namespace Solvorio.Flour.Tests
             HBFactory.Instance().UpdateSchema();
             for (int start = 0; start < 2; start++)
             {
+                CSaleMgr.Instance().UpdateSchema();
                 CFlourMgr.Instance().PreUpdateSchema();
                 CFlourMgr.Instance().UpdateSchema();
             }
