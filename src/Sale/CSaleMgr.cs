@@ -1,4 +1,5 @@
 using System;
+using Solvorio.AccessControl;
 
 namespace Solvorio.Sale
 {
@@ -32,6 +33,15 @@ namespace Solvorio.Sale
         public double TaxPercent
         {
             get { return taxPercent; }
+        }
+
+        /// <summary>Finds or creates the sale module's admin role and its actions.</summary>
+        public void UpdateSchema()
+        {
+            AccessMgr mgr = AccessMgr.Instance();
+            mgr.CreateAdminRole("SALE", "مدير فروش");
+            CAction xSaleOperation = mgr.CreateAction("SALE", "SALEOPERATION", "عمليات فروش", null, false);
+            mgr.CreateAction("SALE", "VIEW_KIND2", "مشاهده فاكتور عمده فروشي", xSaleOperation, true);
         }
     }
 }

@@ -201,9 +201,21 @@ namespace Solvorio.Flour.Tests
             back = CBagInvDoc.GetX(d.ID);
             Assert.Equal(invDocID, back.InvDoc.ID);
             Assert.Equal(150, back.InvDoc.Items.Single().InputQty);
+            Assert.Equal(150, back.InvDoc.Items.Single().Qty);
             Assert.Equal(0, back.Delete());
             Assert.Null(CBagInvDoc.GetX(d.ID));
             Assert.Null(CPersistable.Get<CInvDoc>(invDocID));
+        }
+
+        [Fact]
+        public void PropagateIntoReceiptWithLedger()
+        {
+            CWheatRcvDoc r = Receive(Truck());
+            r.Save();
+            CWheatDoc d = CWheatDoc.GetX(r.WheatDoc.ID);
+            d.BasePrice = 120;
+            d.PropagateCustomerOrPriceChange();
+            Balanced(CWheatRcvDoc.GetX(r.ID), 2400000);
         }
 
         [Fact]
