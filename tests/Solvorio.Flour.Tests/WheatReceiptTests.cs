@@ -145,6 +145,18 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void LargeAmountsAndPercentagesReadBackExactly()
+        {
+            CWheatRcvDoc r = Receive(Truck());
+            r.BasePrice = 10301.25;
+            r.EffectiveDrop = 1.15;
+            r.Save();
+            CWheatRcvDoc back = CWheatRcvDoc.GetX(r.ID);
+            Balanced(back, 206025000);
+            Assert.Equal(1.15, back.EffectiveDrop);
+        }
+
+        [Fact]
         public void VoidAndResaveReceipt()
         {
             CWheatRcvDoc r = Receive(Truck());
