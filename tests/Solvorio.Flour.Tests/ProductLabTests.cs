@@ -63,6 +63,16 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void AnalysesLoadById()
+        {
+            CFlourAnalysis fa = CFlourAnalysis.New();
+            fa.Good = NewGood("آرد شناسه");
+            fa.Humidity = 14;
+            fa.SaveForRoutinLab();
+            Assert.Equal(14, CPersistable.Get<CFlourAnalysis>(fa.ID).Humidity);
+        }
+
+        [Fact]
         public void BranAnalysisNeedsAProductionLine()
         {
             CFlourGood good = NewGood("سبوس");
