@@ -62,6 +62,11 @@ namespace Solvorio.Common
         public void UpdateSchema()
         {
             new SchemaUpdate(configuration).Execute(false, true);
+            // A weighing without a cargo keeps CargoID 0, not NULL: the installed rule filters with
+            // "not ID in (select w.Cargo.ID from CWeighing w ...)", which a single NULL empties.
+            foreach (string when in new[] { "INSERT", "UPDATE OF CargoID" })
+                DBOpr.DoNonQuerySQL(Database, "CREATE TRIGGER IF NOT EXISTS WeighingNoCargo" + when.Split(' ')[0] + " AFTER " + when
+                    + " ON Weighing WHEN new.CargoID IS NULL BEGIN UPDATE Weighing SET CargoID = 0 WHERE ID = new.ID; END");
         }
 
         public DateTime GetSQLDateTime()

@@ -244,6 +244,16 @@ namespace Solvorio.Flour.Tests
         }
 
         [Fact]
+        public void EnteredTruckStillOfferedAfterACargolessWeighingIsWeighedOut()
+        {
+            IBusinessRule rule = CFlourMgr.Instance().BusinessRule;
+            CInComingCargo c = Incoming(ECargoStatus.Entered);
+            Weigh(Incoming(ECargoStatus.Entered), 30000, 12000).Split(0.5f); // the split-off weighing has no cargo
+            Assert.True(Offered(rule.GetTruckNumbersForWeighing(true), c.TruckNumber));
+            Assert.NotNull(rule.FindOrNewWeighing(c.TruckNumber, null, true));
+        }
+
+        [Fact]
         public void RuleExclusions()
         {
             IBusinessRule rule = CFlourMgr.Instance().BusinessRule;
