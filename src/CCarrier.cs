@@ -42,11 +42,13 @@ namespace Solvorio.Flour
         {
             if (SubSb == null)
                 throw new Exception("پيمانكار حمل انتخاب نشده");
-            // Any existing carrier with the same account blocks the save, and that includes this
-            // record itself when it is saved again.
+            // Any other carrier with the same account blocks the save; a saved record that keeps
+            // its account finds its own row, which does not count.
             IList<int> xList = dbs.Session.CreateQuery(@"Select c.SubSb.ID From CCarrier c Where c.SubSb.ID=:xSubSbID")
               .SetInt32("xSubSbID", SubSb.ID).List<int>();
-            if (xList.Count > 0)
+            int own = IsNew ? 0 : Convert.ToInt32(dbs.Session.CreateQuery("select count(c.ID) from CCarrier c where c.ID=:xID and c.SubSb.ID=:xSubSbID")
+              .SetInt32("xID", ID).SetInt32("xSubSbID", SubSb.ID).UniqueResult());
+            if (xList.Count > own)
                 throw new Exception("اين پيمانكار حمل  قبلا وارد شده است");
         }
 
@@ -61,8 +63,8 @@ namespace Solvorio.Flour
             }
             catch (Exception ex)
             {
-                // Errors are shown in a message box and not rethrown. The transaction is left
-                // without commit or rollback.
+                // Errors are shown in a message box and not rethrown, after a rollback.
+                dbs.Rollback();
                 Solvorio.CommonWin.BehWinForms.Msg(MsgKind.Error, ex.Message);
             }
         }

@@ -134,6 +134,7 @@ namespace Solvorio.Flour
                 .SetString("firstDay", BehDateTime.getFirstDayOfYear(DocDate).ToString())
                 .SetString("lastDay", BehDateTime.getLastDayOfYear(DocDate).ToString())
                 .UniqueResult();
+            dbs.Close();
             // With no document yet that year, the aggregate is null and numbering starts at 1.
             if (result == null)
                 return 1;
@@ -145,8 +146,9 @@ namespace Solvorio.Flour
         {
             CFlourProductionItem fpItem = new CFlourProductionItem();
             fpItem.FlourProduction = this;
-            // Adding an item also replaces the document's creator with the current user.
-            CreatorUser = AccessMgr.Instance().CurrentUser;
+            // Adding an item to a document with no creator yet makes the current user its creator.
+            if (CreatorUser == null)
+                CreatorUser = AccessMgr.Instance().CurrentUser;
             return fpItem;
         }
 

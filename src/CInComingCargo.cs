@@ -204,6 +204,7 @@ namespace Solvorio.Flour
                 @"select max(c.DocNo) from  CInComingCargo c where    c.DocDate>= :xdate1  And   c.DocDate< :xdate2").
                 SetDateTime("xdate1", new DateTime(date.Year, date.Month, date.Day)).
                 SetDateTime("xdate2", new DateTime(date.Year, date.Month, date.Day).AddDays(1)).UniqueResult();
+            dbs.Close();
 
             if (lastMaxNo == null)
                 return 1;
@@ -238,6 +239,7 @@ namespace Solvorio.Flour
             @"from CInComingCargo c where  
                     c.ID in (select max(ID) from CInComingCargo ic where ic.TruckNumber=:xTruckNumber)")
             .SetString("xTruckNumber", xTruckNumber).UniqueResult();
+            dbs.Close();
 
             return (CInComingCargo)res;
         }

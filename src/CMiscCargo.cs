@@ -43,6 +43,7 @@ namespace Solvorio.Flour
             @"from CMiscCargo c where  
                     c.ID in (select max(ID) from CMiscCargo ic where ic.TruckNumber=:xTruckNumber)")
             .SetString("xTruckNumber", xTruckNumber).UniqueResult();
+            dbs.Close();
 
             return (CMiscCargo)res;
         }

@@ -68,6 +68,7 @@ namespace Solvorio.Flour
             @"from COutGoingCargo c where  
                     c.ID in (select max(ID) from COutGoingCargo ic where ic.TruckNumber=:xTruckNumber)")
             .SetString("xTruckNumber", xTruckNumber).UniqueResult();
+            dbs.Close();
 
             return (COutGoingCargo)res;
         }

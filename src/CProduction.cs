@@ -101,17 +101,29 @@ namespace Solvorio.Flour
         public static IList GetListWheatProduction()
         {
             DBSession xdbs = new DBSession();
-            IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetPortDocInvDocKindID()).List();
-            xdbs.Close();
-            return lst;
+            try
+            {
+                IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetPortDocInvDocKindID()).List();
+                return lst;
+            }
+            finally
+            {
+                xdbs.Close();
+            }
         }
 
         public static IList GetListBagProduction()
         {
             DBSession xdbs = new DBSession();
-            IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetBagOutInvDocKindID()).List();
-            xdbs.Close();
-            return lst;
+            try
+            {
+                IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetBagOutInvDocKindID()).List();
+                return lst;
+            }
+            finally
+            {
+                xdbs.Close();
+            }
         }
 
         /// <summary>
@@ -132,8 +144,9 @@ namespace Solvorio.Flour
             }
             catch (Exception)
             {
-                // A failure rolls back every step and the exception is not rethrown.
+                // A failure rolls back every step and the exception goes on to the caller.
                 xdbs.Rollback();
+                throw;
             }
         }
         /// <summary>

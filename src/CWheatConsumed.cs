@@ -65,8 +65,8 @@ namespace Solvorio.Flour
         }
 
         /// <summary>
-        /// Cached once per instance. Items added to LineWheatDepoPercents after the first read are
-        /// not shown here.
+        /// Cached per instance until Validate filters again. Items added to LineWheatDepoPercents
+        /// after a read are not shown here before that.
         /// </summary>
         private BindingSet<CLineWheatDepoPercent> _Line1WheatDepoPercents = null;
         public ISet<CLineWheatDepoPercent> Line1WheatDepoPercents
@@ -188,8 +188,9 @@ namespace Solvorio.Flour
             CLineWheatDepoPercent ln = new CLineWheatDepoPercent();
             ln.WheatConsumed = this;
             ln.ProductionLine = xLine;
-            // Creating a line sets CreatorUser to the current user, even on an existing report.
-            this.CreatorUser = AccessMgr.Instance().CurrentUser;
+            // Creating a line on a report with no creator yet makes the current user its creator.
+            if (this.CreatorUser == null)
+                this.CreatorUser = AccessMgr.Instance().CurrentUser;
             return ln;
         }
         public CWheatDepoInfoes NewDepoInfo()
@@ -220,6 +221,7 @@ namespace Solvorio.Flour
                  where  c.DocDate between :xFirstDay  And  :xLastDay")
                   .SetParameter("xFirstDay", BehDateTime.getFirstDayOfYear(DocDate))
                   .SetParameter("xLastDay", BehDateTime.getLastDayOfYear(DocDate)).UniqueResult();
+            dbs.Close();
             // max() over no rows comes back null rather than zero.
             if (obj == null)
                 return 1;
@@ -292,7 +294,8 @@ namespace Solvorio.Flour
              if (lineWheatDepoPercents == null || lineWheatDepoPercents.Count == 0)
                  throw new UIValidateException("", "ميزان مصرف هر سيلو تعيين نشده است!");
              // A line with silo percentages must also have a positive total consumption for that
-             // line.
+             // line. The per-line sets are filtered afresh, so lines added after a read count.
+             _Line1WheatDepoPercents = _Line2WheatDepoPercents = null;
              if (Line1WheatDepoPercents.Count > 0 && WheatConsumedAmountForLine1 <= 0)
                  throw new Exception("ميزان مصرف كل گندم به كيلوگرم براي خط توليد 1 وارد نشده!");
              if (Line2WheatDepoPercents.Count > 0 && WheatConsumedAmountForLine2 <= 0)

@@ -17,17 +17,23 @@ namespace Solvorio.Flour
         public static CWheatDepo GetX(Type xType, int xID)
         {
             DBSession dbs = new Solvorio.Common.DBSession();
-            CWheatDepo odepot = (CWheatDepo)dbs.Get(xType, xID);
-            dbs.Close();
-            return odepot;
+            try
+            {
+                CWheatDepo odepot = (CWheatDepo)dbs.Get(xType, xID);
+                return odepot;
+            }
+            finally
+            {
+                dbs.Close();
+            }
         }
         public override void Save()
         {
             if (BehOther.Empty(Name)) throw new Exception("لطفا  محل تخليه را وارد کنيد");
             if (Code == 0) throw new Exception("كد  وارد نشده است"); ;
-            // Uniqueness is checked only for new depots, so editing an existing depot's code to a
-            // taken value is not caught here.
-            if (IsNew && GetSourceCode(Code) != null) throw new Exception("كد تكراري است"); ;
+            // The code may be held by no other depot, whether this one is new or edited.
+            CWheatDepo same = GetSourceCode(Code);
+            if (same != null && same.ID != ID) throw new Exception("كد تكراري است"); ;
 
             base.Save();
         }

@@ -545,13 +545,22 @@ namespace Solvorio.Flour
 		}
 
         /// <summary>
-        /// Uses its own session and commits only when validation and the base save both succeed.
+        /// Uses its own session and commits only when validation and the base save both succeed;
+        /// a failure rolls back.
         /// </summary>
         public override void Save()
         {
             DBSession dbs = new DBSession();
-            this.Save(dbs);
-            dbs.Commit();
+            try
+            {
+                this.Save(dbs);
+                dbs.Commit();
+            }
+            catch
+            {
+                dbs.Rollback();
+                throw;
+            }
         }
 
         /// <summary>

@@ -395,15 +395,15 @@ namespace Solvorio.Flour
         }
 
         /// <summary>
-        /// This has no year filter, so with numbers repeating across years UniqueResult can find
-        /// more than one row.
+        /// This has no year filter: with numbers repeating across years or kinds it returns the
+        /// first match.
         /// </summary>
         public static CWheatRcvDoc GetWheatRcvDocByDocNo(int xDocNo)
         {
             DBSession dbs = new DBSession();
             try
             {
-                CWheatRcvDoc doc = (CWheatRcvDoc)dbs.Session.CreateQuery("From CWheatRcvDoc d Where d.GenericDoc.DocNo=" + Convert.ToString(xDocNo)).UniqueResult();
+                CWheatRcvDoc doc = (CWheatRcvDoc)dbs.Session.CreateQuery("From CWheatRcvDoc d Where d.GenericDoc.DocNo=" + Convert.ToString(xDocNo)).SetMaxResults(1).UniqueResult();
                 if (doc == null)
                     return null;
                 return doc;
@@ -441,6 +441,7 @@ namespace Solvorio.Flour
         {
             DBSession dbs = new DBSession();
             int result = this.GetNewDocNo(dbs, xkind);
+            dbs.Close();
             return result;
         }
         /// <summary>

@@ -660,9 +660,10 @@ using Solvorio.Resource;
                      dbs.Commit();
                  }
                  catch (System.Exception ex) 
-                 { throw new System.Exception("حذف رسيد انبار مرتبط با خطا مواجه شد!: " + ex.Message); }
+                 { dbs.Rollback(); throw new System.Exception("حذف رسيد انبار مرتبط با خطا مواجه شد!: " + ex.Message); }
                  return 0 ; //success
              }
+             dbs.Close();
              return -1; //fail
          }
 
@@ -1126,9 +1127,9 @@ using Solvorio.Resource;
              {
                  return HasValidWeighing(dbs);
              }
-             catch (Exception ex)
+             finally
              {
-                 dbs.Close(); throw ex;
+                 dbs.Close();
              }
          }
 
@@ -1168,6 +1169,7 @@ using Solvorio.Resource;
                  .SetInt32("xValid", (int)E_YesNo.Yes)
                  .SetMaxResults(1)
                  .UniqueResult();
+                 dbs.Close();
                  if (tmp != null)
                      return true;
                  return false;
@@ -1194,6 +1196,7 @@ using Solvorio.Resource;
                  .SetInt32("xValid", (int)E_YesNo.Yes)
                  .SetMaxResults(1)
                  .UniqueResult();
+                 dbs.Close();
                  if (tmp != null)
                      return true;
                  return false;

@@ -77,14 +77,17 @@ namespace Solvorio.Flour.Tests
         [Fact]
         public void RegisterTrucksAtGate()
         {
-            CInComingCargo a = Incoming(), b = Incoming();
-            Assert.Equal(a.DocNo + 1, b.DocNo);
-            Assert.Equal(b.ID, b.GetTruckInfo(b.TruckNumber).ID);
-            COutGoingCargo o = Gate(COutGoingCargo.New(), ECargoStatus.Queue);
-            Assert.Equal(o.ID, o.GetTruckInfo(o.TruckNumber).ID);
-            CMiscCargo m = Gate(CMiscCargo.New(), ECargoStatus.Queue);
-            Assert.Equal(m.ID, m.GetTruckInfo(m.TruckNumber).ID);
-            Assert.Null(a.GetTruckInfo(Plate()));
+            Assert.Equal(0, TestDb.LeftOpen(() =>
+            {
+                CInComingCargo a = Incoming(), b = Incoming();
+                Assert.Equal(a.DocNo + 1, b.DocNo);
+                Assert.Equal(b.ID, b.GetTruckInfo(b.TruckNumber).ID);
+                COutGoingCargo o = Gate(COutGoingCargo.New(), ECargoStatus.Queue);
+                Assert.Equal(o.ID, o.GetTruckInfo(o.TruckNumber).ID);
+                CMiscCargo m = Gate(CMiscCargo.New(), ECargoStatus.Queue);
+                Assert.Equal(m.ID, m.GetTruckInfo(m.TruckNumber).ID);
+                Assert.Null(a.GetTruckInfo(Plate()));
+            }));
         }
 
         [Fact]
@@ -126,6 +129,11 @@ namespace Solvorio.Flour.Tests
 
         [Fact]
         public void StatusStepRefusals()
+        {
+            Assert.Equal(0, TestDb.LeftOpen(StatusStepRefusalsCore));
+        }
+
+        static void StatusStepRefusalsCore()
         {
             Assert.Throws<Exception>(() => Incoming(ECargoStatus.Entered).NextStatus());
             Assert.Throws<Exception>(() => Incoming(ECargoStatus.Entered, ECargoMgntStatus.PENDING).NextStatus());
@@ -178,7 +186,11 @@ namespace Solvorio.Flour.Tests
             CCarrier twin = CCarrier.New();
             twin.SubSb = sb;
             DBSession dbs = new DBSession();
-            try { Assert.Throws<Exception>(() => twin.Validate(dbs)); }
+            try
+            {
+                Assert.Throws<Exception>(() => twin.Validate(dbs));
+                carrier.Validate(dbs); // the saved carrier, edited with its own account
+            }
             finally { dbs.Close(); }
 
             int code = 9400 + new Random().Next(99);
@@ -194,6 +206,11 @@ namespace Solvorio.Flour.Tests
             Assert.Equal("انبار C", CWheatDepo.GetX(typeof(CWheatDepo), depo.ID).Name);
             Assert.Throws<Exception>(() => new CWheatDepo { Name = "x", Code = code }.Save());
             Assert.Throws<Exception>(() => new CWheatDepo { Code = code + 1 }.Save());
+            depo.Save(); // edited with its own code
+            CWheatDepo other = new CWheatDepo { Name = "انبار C2", Code = code + 100 };
+            other.Save();
+            other.Code = code;
+            Assert.Throws<Exception>(() => other.Save());
         }
 
         static bool Offered(TextValueList xList, string xPlate)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using NHibernate;
 using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
@@ -39,6 +40,18 @@ namespace Solvorio.Flour.Tests
             user.Save();
             AccessMgr.Instance().CurrentUser = user;
             owner = xOwner;
+        }
+
+        /// <summary>
+        /// How many database sessions a job opens and leaves open.
+        /// </summary>
+        public static long LeftOpen(Action xJob)
+        {
+            NHibernate.Stat.IStatistics st = ((ISessionFactory)HBFactory.Instance().Database).Statistics;
+            st.IsStatisticsEnabled = true;
+            long before = st.SessionOpenCount - st.SessionCloseCount;
+            xJob();
+            return st.SessionOpenCount - st.SessionCloseCount - before;
         }
     }
 }
