@@ -178,6 +178,7 @@ namespace Solvorio.Flour {
 			}
 			catch (Exception) {
 				dbs.Rollback();
+				throw;
 			}
 		}
 		

@@ -217,12 +217,12 @@ namespace Solvorio.Flour
                 {
                     try
                     {
-                        // Any exception from an item check is caught and discarded here, so it
-                        // does not stop the save.
+                        // An item that fails its check stops the save with the item's error.
                         i.Validate(dbs);
                     }
                     catch (Exception)
                     {
+                        throw;
                     }
                 }
 
@@ -288,7 +288,8 @@ namespace Solvorio.Flour
                 if (Packing != null)
                 {
                     i.Packing = Packing;
-                    i.Unit = Good.Unit;
+                    if (good != null)
+                        i.Unit = Good.Unit;
                     i.UnitAmount = Fee;
                     i.CalcUnitAmount();
                 }

@@ -97,13 +97,14 @@ namespace Solvorio.Flour
             set
             {
                 // Loads the weighing by id. An id with no record leaves the weighing null and the
-                // dates unchanged.
+                // dates unchanged. Dates still empty or taken from the old weighing follow the new.
+                CWeighing old = weighing;
                 weighing = (CWeighing)CPersistable.Get(typeof(CWeighing), value);
                 if (weighing != null)
                 {
-                    if (DocDate == null || DocDate.Equals("") || DocDate.Equals(weighing.Date1))
+                    if (DocDate == null || DocDate.Equals("") || (old != null && DocDate.Equals(old.Date1)))
                         DocDate = weighing.Date1;
-                    if (DocDatePortDoc == null || DocDatePortDoc.Equals("") || DocDatePortDoc.Equals(weighing.Date2))
+                    if (DocDatePortDoc == null || DocDatePortDoc.Equals("") || (old != null && DocDatePortDoc.Equals(old.Date2)))
                         DocDatePortDoc = weighing.Date2;
                 }
             }
@@ -892,9 +893,24 @@ namespace Solvorio.Flour
              
                 dbs.Commit();
                   dbs = new DBSession();
-                  // Delivered documents that still have an item with Qty above ExportedQty go back
-                  // to partly delivered. Matching items are then marked delivered. A document with
-                  // one item of each kind ends as delivered, because that update runs last.
+                  // Documents with an item whose Qty is now covered by ExportedQty are marked
+                  // delivered. Delivered documents that still have an item with Qty above
+                  // ExportedQty then go back to partly delivered, so a document with one item of
+                  // each kind ends as partly delivered.
+                  dbs.Session.CreateQuery("update CFlourOrder set DeliveryStatus=" + (int)EDeliveryStatus.Delivered +
+                                                                " where ID in " +
+                                                                " (select ppi.OrderItem.SaleDoc.ID " +
+                                                                " from  CPortPermitItem as ppi " +
+                                                                " where ppi.PortPermit.ID = " + ID +
+                                                                " and ppi.OrderItem.Qty <= ppi.OrderItem.ExportedQty)").
+                      ExecuteUpdate();
+                  dbs.Session.CreateQuery("update CFlourInvoice set DeliveryStatus=" + (int)EDeliveryStatus.Delivered +
+                                                                " where ID in " +
+                                                                " (select ppi.InvoiceItem.SaleDoc.ID " +
+                                                                " from  CPortPermitItem as ppi " +
+                                                                " where ppi.PortPermit.ID = " + ID +
+                                                                " and ppi.OrderItem is null and ppi.InvoiceItem.Qty <= ppi.InvoiceItem.ExportedQty)").
+                      ExecuteUpdate();
                   dbs.Session.CreateQuery("update CFlourOrder set DeliveryStatus=" + (int)EDeliveryStatus.PartiallyDelivered +
                                                                 " where ID in " +
                                                                 " (select ppi.OrderItem.SaleDoc.ID " +
@@ -911,20 +927,6 @@ namespace Solvorio.Flour
                                                                 " where ppi.PortPermit.ID = " + ID +
                                                                 " and ppi.OrderItem is null and ppi.InvoiceItem.SaleDoc.DeliveryStatus=" + (int)EDeliveryStatus.Delivered +
                                                                 " and ppi.InvoiceItem.Qty > ppi.InvoiceItem.ExportedQty)").
-                      ExecuteUpdate();
-                  dbs.Session.CreateQuery("update CFlourOrder set DeliveryStatus=" + (int)EDeliveryStatus.Delivered +
-                                                                " where ID in " +
-                                                                " (select ppi.OrderItem.SaleDoc.ID " +
-                                                                " from  CPortPermitItem as ppi " +
-                                                                " where ppi.PortPermit.ID = " + ID +
-                                                                " and ppi.OrderItem.Qty <= ppi.OrderItem.ExportedQty)").
-                      ExecuteUpdate();
-                  dbs.Session.CreateQuery("update CFlourInvoice set DeliveryStatus=" + (int)EDeliveryStatus.Delivered +
-                                                                " where ID in " +
-                                                                " (select ppi.InvoiceItem.SaleDoc.ID " +
-                                                                " from  CPortPermitItem as ppi " +
-                                                                " where ppi.PortPermit.ID = " + ID +
-                                                                " and ppi.OrderItem is null and ppi.InvoiceItem.Qty <= ppi.InvoiceItem.ExportedQty)").
                       ExecuteUpdate();
                   dbs.Commit();
 

@@ -163,11 +163,10 @@ namespace Solvorio.Flour
                 Save(dbs);
                 dbs.Commit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 dbs.Rollback();
-                // Rethrowing with "throw ex" resets the stack trace to this method.
-                throw ex;
+                throw;
             }
         }
 

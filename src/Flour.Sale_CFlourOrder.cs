@@ -116,8 +116,8 @@ namespace Solvorio.Flour
             }
             double sumPureRemainQty = 0;
             // Delivered falls back to Deliverable as soon as any line still has a nonzero pure
-            // remainder. Deliverable becomes Delivered only when the remainders add up to exactly
-            // zero, and other statuses are left alone.
+            // remainder. Deliverable becomes Delivered only when no line has anything left, and
+            // other statuses are left alone.
             if (DeliveryStatus == EDeliveryStatus.Delivered)
             {
                 foreach (CFlourSaleDocItem itemInvoice in Items)
@@ -131,10 +131,10 @@ namespace Solvorio.Flour
             {
                 foreach (CFlourSaleDocItem itemInvoice in Items)
                 {
-                    sumPureRemainQty += itemInvoice.PureRemainedQty;
+                    sumPureRemainQty += Math.Max(0, itemInvoice.PureRemainedQty);
                 }
-                // The sum is an exact double comparison, so one line over-exported by 5 and
-                // another short by 5 still count as fully delivered.
+                // Over-exported lines count as zero, so one line over-exported by 5 does not
+                // cover another short by 5.
                 if (sumPureRemainQty == 0)
                 {
                     DeliveryStatus = EDeliveryStatus.Delivered;

@@ -212,6 +212,34 @@ namespace Solvorio.Flour.Tests
             e.Items.Single().PortDocWeigh = 400;
             e.SaveSafe();
             Assert.Equal(EDeliveryStatus.PartiallyDelivered, Status(full));
+
+            CFlourOrder two = Order(10);
+            CAbstractSaleDocItem more = two.NewItem();
+            more.Good = flour;
+            more.Unit = flour.Unit;
+            more.Packing = packing;
+            more.PackCount = 10;
+            more.UnitAmount = 100;
+            two.Items.Add(more);
+            two.Save();
+            CPortPermit both = CPortPermit.New();
+            both.DocDate = BehDateTime.ShamsiToday();
+            both.Weighing = WeighIn();
+            foreach (CAbstractSaleDocItem line in two.Items)
+            {
+                CPortPermitItem i = both.NewItem();
+                i.SaleDocItemID = line.ID;
+                i.PortPermitGuunyCount = 10;
+                i.PortPermitWeigh = 500;
+                both.Items.Add(i);
+            }
+            both.GuunyCount = 20;
+            both.Save();
+            both = WeighOutAndExit(both);
+            Assert.Equal(EDeliveryStatus.Delivered, Status(two));
+            both.Items.First().PortDocWeigh = 400; // one line fully loaded, the other short
+            both.SaveSafe();
+            Assert.Equal(EDeliveryStatus.PartiallyDelivered, Status(two));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
 using Solvorio.Good;
@@ -108,6 +109,14 @@ namespace Solvorio.Flour.Tests
             fp.Items.Add(item);
             fp.Save();
             Assert.Equal(fp.DocNo + 1, CFlourProduction.NewFlourProduct().DocNo);
+            Assert.Equal(0, TestDb.LeftOpen(() => CFlourProduction.NewFlourProduct()));
+            CBaseUser creator = AccessMgr.Instance().CurrentUser;
+            CAppUser other = new CAppUser { Name = "ويرايشگر" };
+            other.Save();
+            AccessMgr.Instance().CurrentUser = other;
+            try { fp.NewItem(); } // another user adds an item
+            finally { AccessMgr.Instance().CurrentUser = creator; }
+            Assert.Equal(creator.ID, fp.CreatorUser.ID);
 
             CFlourProduction back = CPersistable.Get<CFlourProduction>(fp.ID);
             Assert.Equal(EDocStatus.Confirmed, back.InvDoc.DocStatus);
@@ -161,6 +170,23 @@ namespace Solvorio.Flour.Tests
             Assert.Equal(new object[] { 500.0, 3.0, 2.0, c.DocDate }, last.Select(v => v is string ? v : (object)Convert.ToDouble(v)));
             Assert.Contains(c.GetWheatConsumedForLine("A"), l => l.WheatConsumed.ID == c.ID && l.WheatDepo.ID == depo.ID);
             Assert.DoesNotContain(c.GetWheatConsumedForLine("B"), l => l.WheatConsumed.ID == c.ID);
+            Assert.Equal(0, TestDb.LeftOpen(() => CWheatConsumed.NewWheatConsumed()));
+        }
+
+        [Fact]
+        public void WheatConsumedLineWithoutAmountRefused()
+        {
+            CWheatDepo depo = Depot();
+            Receive(depo, "1400/01/10", 1000, 3, 2);
+            CWheatConsumed c = CWheatConsumed.NewWheatConsumed();
+            Assert.Empty(c.Line1WheatDepoPercents); // read before any line is added, as a binding does
+            var ln = c.NewLine("A");
+            ln.WheatDepo = depo;
+            ln.Percentage = 100;
+            c.LineWheatDepoPercents.Add(ln);
+            var ex = Assert.ThrowsAny<Exception>(() => c.Save(new Dictionary<int, double> { { depo.ID, 0 } }));
+            Assert.Contains("خط توليد 1", ex.Message);
+            Assert.True(c.IsNew);
         }
 
         [Fact]
@@ -251,6 +277,7 @@ namespace Solvorio.Flour.Tests
 
             CProduction.deleteProduction(docs[1]);
             Assert.Null(CPersistable.Get<CProduction>(docs[1].ID));
+            Assert.ThrowsAny<Exception>(() => CProduction.deleteProduction(docs[1])); // already gone
             Assert.Null(CPersistable.Get<CInvDoc>(docs[1].InvDoc.ID));
             Assert.NotNull(CPersistable.Get<CInvDoc>(docs[0].InvDoc.ID));
         }

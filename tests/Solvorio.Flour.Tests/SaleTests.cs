@@ -241,6 +241,9 @@ namespace Solvorio.Flour.Tests
         [Fact]
         public void MotherOrderWithQuotas()
         {
+            CMotherOrder blank = CMotherOrder.New();
+            blank.Packing = new CPacking { Name = "كيسه 50", QtyInVase = 50, VaseInPack = 1 };
+            Assert.Null(blank.NewItem().Good); // packing chosen before the good
             CFlourCustomer c = NewCustomer();
             CMotherOrder m = CMotherOrder.New();
             m.DocDate = BehDateTime.ShamsiToday();
@@ -273,6 +276,7 @@ namespace Solvorio.Flour.Tests
             Assert.Throws<Exception>(() => m.RemoveItem(a));
             a.InputQtyToPackCount = 200; // below the 300 already loaded
             Assert.Throws<Exception>(() => a.SaleDoc.Save());
+            Assert.Contains("سهميه", Assert.Throws<Exception>(() => m.Save()).Message);
             a.InputQtyToPackCount = 600;
 
             m.RemoveItem(m.Items.Single(i => i.InputQty == 400));

@@ -192,6 +192,11 @@ namespace Solvorio.Flour.Tests
             r.SaveSafe();
             Assert.Equal(r.ID, CWheatRcvDoc.GetByDocNo(r.DocNo).ID);
             Assert.Equal(r.ID, CWheatRcvDoc.GetWheatRcvDocByDocNo(r.DocNo).ID);
+            CWheatRcvDoc twin = Receive(Truck()); // the same number in another year or kind
+            twin.Save();
+            twin.DocNo = r.DocNo;
+            twin.SaveSafe();
+            Assert.Equal(r.DocNo, CWheatRcvDoc.GetWheatRcvDocByDocNo(r.DocNo).DocNo);
         }
 
         [Fact]
