@@ -49,18 +49,21 @@ namespace Solvorio.Flour.Tests
             }
         }
 
-        static T Sale<T>(double xBags, bool xLoose = false) where T : CAbstractSaleDoc, IFlourSaleDoc
+        static T Sale<T>(double xBags, bool xLoose = false, int xLines = 1) where T : CAbstractSaleDoc, IFlourSaleDoc
         {
             T o = (T)CAbstractSaleDoc.NewSaleDoc(typeof(T));
             o.Customer = customer;
             o.MixedStatus = EMixedStatus.Deliverable;
-            CAbstractSaleDocItem line = o.NewItem();
-            line.Good = flour;
-            line.Unit = flour.Unit;
-            line.Packing = xLoose ? null : packing;
-            line.PackCount = xBags;
-            line.UnitAmount = 100;
-            o.Items.Add(line);
+            for (int n = 0; n < xLines; n++)
+            {
+                CAbstractSaleDocItem line = o.NewItem();
+                line.Good = flour;
+                line.Unit = flour.Unit;
+                line.Packing = xLoose ? null : packing;
+                line.PackCount = xBags;
+                line.UnitAmount = 100;
+                o.Items.Add(line);
+            }
             o.Save();
             return o;
         }
@@ -85,17 +88,21 @@ namespace Solvorio.Flour.Tests
             return w;
         }
 
+        /// <summary>A permit of xBags on each line of the sale.</summary>
         static CPortPermit NewPermit(CWeighing xWeighing, CAbstractSaleDoc xSale, int xBags)
         {
             CPortPermit p = CPortPermit.New();
             p.DocDate = BehDateTime.ShamsiToday();
             p.Weighing = xWeighing;
-            CPortPermitItem i = p.NewItem();
-            i.SaleDocItemID = xSale.Items.First().ID;
-            i.PortPermitGuunyCount = xBags;
-            i.PortPermitWeigh = xBags * 50;
-            p.Items.Add(i);
-            p.GuunyCount = xBags;
+            foreach (CAbstractSaleDocItem line in xSale.Items)
+            {
+                CPortPermitItem i = p.NewItem();
+                i.SaleDocItemID = line.ID;
+                i.PortPermitGuunyCount = xBags;
+                i.PortPermitWeigh = xBags * 50;
+                p.Items.Add(i);
+            }
+            p.GuunyCount = xBags * xSale.Items.Count;
             return p;
         }
 
@@ -213,29 +220,8 @@ namespace Solvorio.Flour.Tests
             e.SaveSafe();
             Assert.Equal(EDeliveryStatus.PartiallyDelivered, Status(full));
 
-            CFlourOrder two = Order(10);
-            CAbstractSaleDocItem more = two.NewItem();
-            more.Good = flour;
-            more.Unit = flour.Unit;
-            more.Packing = packing;
-            more.PackCount = 10;
-            more.UnitAmount = 100;
-            two.Items.Add(more);
-            two.Save();
-            CPortPermit both = CPortPermit.New();
-            both.DocDate = BehDateTime.ShamsiToday();
-            both.Weighing = WeighIn();
-            foreach (CAbstractSaleDocItem line in two.Items)
-            {
-                CPortPermitItem i = both.NewItem();
-                i.SaleDocItemID = line.ID;
-                i.PortPermitGuunyCount = 10;
-                i.PortPermitWeigh = 500;
-                both.Items.Add(i);
-            }
-            both.GuunyCount = 20;
-            both.Save();
-            both = WeighOutAndExit(both);
+            CFlourOrder two = Sale<CFlourOrder>(10, false, 2);
+            CPortPermit both = WeighOutAndExit(Permit(WeighIn(), two, 10));
             Assert.Equal(EDeliveryStatus.Delivered, Status(two));
             both.Items.First().PortDocWeigh = 400; // one line fully loaded, the other short
             both.SaveSafe();

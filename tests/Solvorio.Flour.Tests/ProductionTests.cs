@@ -108,8 +108,7 @@ namespace Solvorio.Flour.Tests
             item.BranQty = 2000;
             fp.Items.Add(item);
             fp.Save();
-            Assert.Equal(fp.DocNo + 1, CFlourProduction.NewFlourProduct().DocNo);
-            Assert.Equal(0, TestDb.LeftOpen(() => CFlourProduction.NewFlourProduct()));
+            Assert.Equal(0, TestDb.LeftOpen(() => Assert.Equal(fp.DocNo + 1, CFlourProduction.NewFlourProduct().DocNo)));
             CBaseUser creator = AccessMgr.Instance().CurrentUser;
             CAppUser other = new CAppUser { Name = "ويرايشگر" };
             other.Save();
