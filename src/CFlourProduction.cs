@@ -160,12 +160,20 @@ namespace Solvorio.Flour
                 t.Validate();
 
             // Validation runs before the session opens, so invalid input never starts a
-            // transaction. The receipt is generated before the base save, within one commit.
+            // transaction. The receipt is generated before the base save, within one commit;
+            // a failure rolls back.
             DBSession dbs = new DBSession();
-          
-            GenerateInvDoc(dbs);
-            base.Save(dbs);
-            dbs.Commit();
+            try
+            {
+                GenerateInvDoc(dbs);
+                base.Save(dbs);
+                dbs.Commit();
+            }
+            catch
+            {
+                dbs.Rollback();
+                throw;
+            }
         }
     
         public void GenerateInvDoc(DBSession dbs)
@@ -179,7 +187,7 @@ namespace Solvorio.Flour
                 throw new Exception("انباري براي كالاي آرد تعريف نشده ");
             }
           
-            CInventoryMgr.Instance().CurrentStock = Get<CStock>(dbs, 333);
+            CInventoryMgr.Instance().CurrentStock = StocksFlour[0];
             if (InvDoc == null)
             {
                 // The receipt is created only once. Later saves keep its stock, kind and comment,

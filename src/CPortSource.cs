@@ -55,8 +55,7 @@ namespace Solvorio.Flour
         }
 
         /// <summary>
-        /// Requires a name and a nonzero code. The duplicate-code check runs only for new records,
-        /// so an edit can change the code to one already in use.
+        /// Requires a name and a nonzero code that no other source holds, whether new or edited.
         /// </summary>
         public override void Save()
         {
@@ -66,7 +65,8 @@ namespace Solvorio.Flour
             if (Code == 0)
                 throw new Exception("كد  وارد نشده است");
 
-            if (IsNew && GetSourceCode(Code) != null)
+            CPortSource same = GetSourceCode(Code);
+            if (same != null && same.ID != ID)
                 throw new Exception("كد تكراري است");
 
 
