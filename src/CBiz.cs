@@ -253,14 +253,14 @@ namespace Solvorio.Flour
                     w.Cargo = cg;
                     if (cg is CInComingCargo)
                     {
-                        CInComingCargo incmging = cg as CInComingCargo;
+                        CInComingCargo inComingCargo = cg as CInComingCargo;
                         w.IsPort = false;
-                        w.Comments = string.Format("نوبت {0}      بارنامه   {1}     وزن بارنامه   {2}", incmging.DocNo,
-                            incmging.BarNameh, incmging.CargoWeight);
+                        w.Comments = string.Format("نوبت {0}      بارنامه   {1}     وزن بارنامه   {2}", inComingCargo.DocNo,
+                            inComingCargo.BarNameh, inComingCargo.CargoWeight);
                         // The good is taken from the first node of the good tree for type 2.
                         w.Good = (ISaleGoodNode)CFlourMgr.Instance().GetGoodTreeForSpicificType(2)[0];
-                        if (incmging.WheatDoc != null && incmging.WheatDoc.WheatSupplier != null)
-                            w.Person = incmging.WheatDoc.WheatSupplier.Person;
+                        if (inComingCargo.WheatDoc != null && inComingCargo.WheatDoc.WheatSupplier != null)
+                            w.Person = inComingCargo.WheatDoc.WheatSupplier.Person;
                     }
                     w.TruckNumber = cg.TruckNumber;
                     w.TruckType = cg.TruckType;

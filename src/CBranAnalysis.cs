@@ -116,12 +116,12 @@ namespace Solvorio.Flour
             return btNew;
         }
 
-        public static CBranAnalysis New(Int32 portPermitID)
+        public static CBranAnalysis New(Int32 portPermitItemID)
         {
             CBranAnalysis btNew = new CBranAnalysis();
             // Throws if the ID matches no permit item, so GetBranAnalysis can use
             // PortPermitItem.Good without a null check.
-            btNew.PortPermitItem = CPersistable.Get<CPortPermitItem>("{0}.ID=" + portPermitID);
+            btNew.PortPermitItem = CPersistable.Get<CPortPermitItem>("{0}.ID=" + portPermitItemID);
             if (btNew.PortPermitItem == null)
                 throw new Exception("PortPermit ID is invalid");
             btNew.DocDate = HBFactory.Instance().GetSQLDateTime();

@@ -168,10 +168,10 @@ namespace Solvorio.Flour
         }
 
  
-        public static CFlourAnalysis New(Int32 portPermitID)
+        public static CFlourAnalysis New(Int32 portPermitItemID)
         {
             CFlourAnalysis fa = new CFlourAnalysis();
-            fa.PortPermitItem = CPersistable.Get<CPortPermitItem>("{0}.ID=" + portPermitID);
+            fa.PortPermitItem = CPersistable.Get<CPortPermitItem>("{0}.ID=" + portPermitItemID);
             if (fa.PortPermitItem == null)
                 throw new Exception("PortPermit ID is invalid");
             fa.DocDate = HBFactory.Instance().GetSQLDateTime();

@@ -624,12 +624,12 @@ namespace Solvorio.Flour
                     // previous stock and the newly received wheat each count by their quantity.
                     // For example, 1000 at 3 plus 500 at 6 gives (3000 + 3000) / 1500 = 4. If both
                     // quantities are zero, the division is by zero.
-                    double a = (double.Parse((double.Parse(lastInfoDepo[0].ToString()) * double.Parse(lastInfoDepo[1].ToString())).ToString()));
-                    double b = (double.Parse(recivedNewDoc[0].ToString()) * double.Parse(recivedNewDoc[1].ToString()));
+                    double lastUsable = (double.Parse((double.Parse(lastInfoDepo[0].ToString()) * double.Parse(lastInfoDepo[1].ToString())).ToString()));
+                    double receivedUsable = (double.Parse(recivedNewDoc[0].ToString()) * double.Parse(recivedNewDoc[1].ToString()));
 
-                    double c = double.Parse(lastInfoDepo[0].ToString());
-                    double d = double.Parse(recivedNewDoc[0].ToString());
-                    NewAvgOftMofid = (a + b) / (c + d); ;
+                    double lastQty = double.Parse(lastInfoDepo[0].ToString());
+                    double receivedQty = double.Parse(recivedNewDoc[0].ToString());
+                    NewAvgOftMofid = (lastUsable + receivedUsable) / (lastQty + receivedQty); ;
 
                     //Calculate new  NewAvgOftNaMofid
 

@@ -303,18 +303,18 @@ namespace Solvorio.Flour
 
                 // Raises the new item's number until no existing item shares it; for example,
                 // items 1 and 2 push a new item from 1 up to 3.
-                bool isRepetitive = false;
+                bool isUnique = false;
                 do
                 {
-                    isRepetitive = true;
+                    isUnique = true;
                     foreach (CMotherOrderItem xi in Items)
                         if (xi.DocNo == i.DocNo)
                         {
                             i.DocNo++;
-                            isRepetitive = false;
+                            isUnique = false;
                             break;
                         }
-                } while (!isRepetitive);
+                } while (!isUnique);
 
                 
                 // The item is added to both its sale order and this order, so each side lists it.

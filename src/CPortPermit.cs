@@ -537,8 +537,8 @@ namespace Solvorio.Flour
         /// <summary>
         /// Validation runs before numbering. A permit with no weighing, or whose weighing has no
         /// second weight, gets the loading-permit checks. Once Weigh2 &gt; 0 and port-doc totals
-        /// exist, the exit-permit checks run as well. The check at 523 runs again whenever
-        /// ItemsSumGunnyPortDoc is 0, even when 520 has already run.
+        /// exist, the exit-permit checks run as well. ValidatePortPermit runs again whenever
+        /// ItemsSumGunnyPortDoc is 0, even when it has already run for a Weigh2 of 0.
         /// </summary>
         public override void Save(DBSession xDbs)
         {                   
@@ -1222,17 +1222,17 @@ namespace Solvorio.Flour
                         }
                     }
 
-                foreach (CPortPermitItem savedItem in Items)
+                foreach (CPortPermitItem item in Items)
                 {
                     foreach (CFlourSaleDocItemBrief itemBrief in resLst)
                     {
-                        if (savedItem.IsNew && itemBrief.ID == savedItem.SaleDocItemID)
+                        if (item.IsNew && itemBrief.ID == item.SaleDocItemID)
                         {
-                            itemBrief.PermitedQty += savedItem.PortPermitWeigh;
+                            itemBrief.PermitedQty += item.PortPermitWeigh;
                             // Example: PureRemainedQty 500 and new item weight 500 gives 0, so the
                             // entry is removed. The remove is safe here only because the loop
                             // breaks right after it.
-                            if (itemBrief.PureRemainedQty - savedItem.PortPermitWeigh == 0)
+                            if (itemBrief.PureRemainedQty - item.PortPermitWeigh == 0)
                                 resLst.Remove(itemBrief);
                             break;
                         }

@@ -23,13 +23,13 @@ namespace Solvorio.Flour
         /// <summary>
         /// Returns null when no source has this code. More than one match makes UniqueResult throw.
         /// </summary>
-        public static CPortSource GetSourceCode(int xDocNo)
+        public static CPortSource GetSourceCode(int xCode)
         {
             DBSession dbs = new DBSession();
             try
             {
                 CPortSource src = (CPortSource)dbs.Session.CreateQuery("From CPortSource d Where d.Code=:xCode")
-                    .SetInt32("xCode", xDocNo).UniqueResult();
+                    .SetInt32("xCode", xCode).UniqueResult();
                 return src;
             }
             finally

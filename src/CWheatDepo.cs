@@ -42,12 +42,12 @@ namespace Solvorio.Flour
         /// Finds the depot with this code, or returns null. More than one match makes UniqueResult
         /// throw.
         /// </summary>
-        public static CWheatDepo GetSourceCode(int xDocNo)
+        public static CWheatDepo GetSourceCode(int xCode)
         {
             DBSession dbs = new DBSession();
             try
             {
-                CWheatDepo wheatDepo = (CWheatDepo)dbs.Session.CreateQuery("From CWheatDepo d Where d.Code=" + System.Convert.ToString(xDocNo)).UniqueResult();
+                CWheatDepo wheatDepo = (CWheatDepo)dbs.Session.CreateQuery("From CWheatDepo d Where d.Code=" + System.Convert.ToString(xCode)).UniqueResult();
                 if (wheatDepo == null) return null;
                 return wheatDepo;
             }

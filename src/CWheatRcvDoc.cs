@@ -43,7 +43,7 @@ namespace Solvorio.Flour
         private EWheatType5 wheatType5;
         private EWheatType6 wheatType6;
         private int printCount;
-        private double v;
+        private double remainForPrePaid;
 
         public bool PrintOwnerName { get => printOwnerName; set => printOwnerName = value; }
         public string Comments { get => comments; set => comments = value; }
@@ -740,6 +740,6 @@ namespace Solvorio.Flour
 
         #endregion
 
-        public double RemainForPrePaid { get => v; set => v = value; }
+        public double RemainForPrePaid { get => remainForPrePaid; set => remainForPrePaid = value; }
     }
 }

@@ -10,6 +10,6 @@ namespace Solvorio.Sale
         Type BizType { get; }
         IList<IGood> GetBizList(string xCondition);
         object GetBiz(string xCondition);
-        object GetTreeList(string xCondition1, string xCondition2);
+        object GetTreeList(string xNodeCondition, string xGoodCondition);
     }
 }
