@@ -29,8 +29,8 @@ namespace Solvorio.Flour
                     .SetString("xTruckNumber", xTruckNumber.Trim())
                     .SetMaxResults(25).List();
                 foreach (object[] row in lst)
-                    resultWords.Add(new TextValue((string)(row[0] + " \t " + row[1])
-                        , (string)row[0].ToString()));
+                    resultWords.Add(new TextValue(row[0] + " \t " + row[1]
+                        , row[0].ToString()));
 
                 return resultWords;
             }
@@ -58,12 +58,12 @@ namespace Solvorio.Flour
                 IList lst = dbs.Session.CreateQuery(@"select w.TruckNumber, w.DriverName from CWeighing  w
                      where isnull(w.Weigh2,0) = 0 and  w.Validation=:xValid and w.IsMain=:xIsMain and w.DateTime1 >= :xDate
                      group by w.TruckNumber, w.DriverName order by max(w.DateTime1) desc")
-                    .SetInt32("xValid", 1).SetInt32("xIsMain", (xIsMain ? 1 : 0))
+                    .SetInt32("xValid", (int)EValidation.Valid).SetInt32("xIsMain", (xIsMain ? 1 : 0))
                     .SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()))
                     .List();
                 foreach (object[] row in lst)
-                    resultWords.Add(new TextValue((string)(row[0] + (row[1] == null ? "" : (" \t " + row[1])))
-                        , (string)row[0].ToString()));
+                    resultWords.Add(new TextValue(row[0] + (row[1] == null ? "" : (" \t " + row[1]))
+                        , row[0].ToString()));
 
                 return resultWords;
 
@@ -96,7 +96,7 @@ namespace Solvorio.Flour
                      where isnull(Weigh2,0) = 0 and  Validation=:xValid and IsMain=:xIsMain and DateTime1 >= :xDate
                      and TruckNumber = :xTruckNumber 
                      order by DateTime1")
-                    .SetInt32("xValid", 1).SetInt32("xIsMain", (xIsMain ? 1 : 0))
+                    .SetInt32("xValid", (int)EValidation.Valid).SetInt32("xIsMain", (xIsMain ? 1 : 0))
                     .SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()))
                     .SetString("xTruckNumber", xTruckNumber)
                     .SetMaxResults(1).UniqueResult<CWeighing>();
@@ -118,7 +118,7 @@ namespace Solvorio.Flour
                 CWeighing old = dbs.Session.CreateQuery(@"from CWeighing  where Validation=:xValid 
                            and TruckNumber = :xTruckNumber 
                           order by DateTime1 desc")
-                    .SetInt32("xValid", 1).SetString("xTruckNumber", xTruckNumber)
+                    .SetInt32("xValid", (int)EValidation.Valid).SetString("xTruckNumber", xTruckNumber)
                     .SetMaxResults(1).UniqueResult<CWeighing>();
                 // Truck type and driver name are copied from the last weighing only when the
                 // caller gave none.
@@ -142,13 +142,12 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                IList<CWeighing> result = dbs.Session.CreateQuery(@"from CWeighing 
+                return dbs.Session.CreateQuery(@"from CWeighing 
                       where Weigh2 > 0 and  Validation=:xValid and IsMain=1 and IsPort=0 and DateTime1 >= :xDate and
                       not ID in (select d.Weigh.ID from CWheatRcvDoc d where d.Validation=:xValid  and d.Weigh is not null)
                       order by DateTime2 desc")
-                    .SetInt32("xValid", 1).SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()).AddDays(-3))
+                    .SetInt32("xValid", (int)EValidation.Valid).SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()).AddDays(-3))
                     .List<CWeighing>();
-                return result;
             }
             finally
             {                
@@ -187,7 +186,7 @@ namespace Solvorio.Flour
                 // The query excludes cargos already weighed out today, incoming cargos rejected by
                 // management, and those whose weigh-in is pending a wheat status flag. The flag is
                 // tested as a bit mask with &.
-                IList<CCargo> lst = dbs.Session.CreateQuery(@"from CCargo where IsIdle=0 and CargoStatus=:xEntered and DocDate >= :xDate 
+                return dbs.Session.CreateQuery(@"from CCargo where IsIdle=0 and CargoStatus=:xEntered and DocDate >= :xDate 
                     and not ID in (select w.Cargo.ID from CWeighing w where w.DateTime1 >= :xDate and w.Validation = :xValid and w.Weigh2 > 0)
                     and not ID in (select ID from CInComingCargo ci where ci.DocDate >= :xDate and ci.CargoMgnStatus=:xREJECT) 
                     and not ID in (select ci.ID from CInComingCargo ci, CWeighing w where w.Cargo=ci 
@@ -198,9 +197,8 @@ namespace Solvorio.Flour
                     .SetInt32("xREJECT", (int)ECargoMgntStatus.REJECT)
                     .SetInt32("xNPND", (int)ECargoMgntStatus.WheatPND)
                     .SetDateTime("xDate", BehDateTime.S2MDateTime(BehDateTime.ShamsiToday()))
-                    .SetInt32("xValid", 1).List<CCargo>()
+                    .SetInt32("xValid", (int)EValidation.Valid).List<CCargo>()
                     ;
-                return lst;
             }
             finally
             {             
@@ -242,7 +240,7 @@ namespace Solvorio.Flour
                 {
                     // If a valid weighing already exists for this cargo, it is returned as the
                     // exit weigh.
-                    CWeighing w = CPersistable.Get<CWeighing>("{0}.Cargo.ID=" + cg.ID + " and Validation=" + 1);
+                    CWeighing w = CPersistable.Get<CWeighing>("{0}.Cargo.ID=" + cg.ID + " and Validation=" + (int)EValidation.Valid);
                     if (w != null)
                     {
                         w.DateTime2 = _Now;
@@ -257,8 +255,8 @@ namespace Solvorio.Flour
                         w.IsPort = false;
                         w.Comments = string.Format("نوبت {0}      بارنامه   {1}     وزن بارنامه   {2}", inComingCargo.DocNo,
                             inComingCargo.BarNameh, inComingCargo.CargoWeight);
-                        // The good is taken from the first node of the good tree for type 2.
-                        w.Good = (ISaleGoodNode)CFlourMgr.Instance().GetGoodTreeForSpicificType(2)[0];
+                        // The good is taken from the first node of the wheat good tree.
+                        w.Good = (ISaleGoodNode)CFlourMgr.Instance().GetGoodTreeForSpicificType((int)EGoodType.Wheat)[0];
                         if (inComingCargo.WheatDoc != null && inComingCargo.WheatDoc.WheatSupplier != null)
                             w.Person = inComingCargo.WheatDoc.WheatSupplier.Person;
                     }

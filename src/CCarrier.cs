@@ -24,7 +24,7 @@ namespace Solvorio.Flour
             get
             {
                 if (SubSb != null)
-                    return (SubSb as Solvorio.Tree.CTree).Name;
+                    return SubSb.Name;
                 else
                     return " ";
             }

@@ -149,14 +149,13 @@ namespace Solvorio.Flour
         /// </summary>
         public IList PortPermitItemHasReject(DBSession dbs)
         {
-            IList resultList = dbs.Session.CreateQuery("from CPortPermitItem ppi \r\n " +
+            return dbs.Session.CreateQuery("from CPortPermitItem ppi \r\n " +
                                                 "                              where  ppi.RejectInvoiceItem is null \r\n " +
                                                 "                               and ppi.PortPermit.Validation=:xValid \r\n " +
                                                 "                               and ppi.RejectWeigh>0\r\n " +
                                                 "                               and  ppi.InvoiceItem.SaleDoc.ID= :xInvoiceID")
                                           .SetInt32("xValid", (int)EValidation.Valid)
                                           .SetInt32("xInvoiceID", this.ID).List();
-            return resultList;
         }
 
         /// <summary>
@@ -230,7 +229,7 @@ namespace Solvorio.Flour
             get
             {
                 // A new invoice is never counted as a bulk sale, even if RefSaleDoc is set.
-                if ((this != null && !this.IsNew && this != null) && RefSaleDoc != null)
+                if (!this.IsNew && RefSaleDoc != null)
                     return true;
                 else
                     return false;
@@ -387,7 +386,7 @@ namespace Solvorio.Flour
             }
             target.CalcTotalTaxAmount();
             target.DocStatus = EDocStatus.saled;
-            (target as CPersistable).Save(dbs);
+            target.Save(dbs);
             for (int cnt = 0; cnt < arjList.Count; cnt++)
             {
                 if (newitems[cnt] == null)

@@ -454,26 +454,23 @@ namespace Solvorio.Flour {
 			}
 		}
 		public IList GetGoodByType(EGoodType xGoodType) {
-			IList buflist;
 			// The good type is cast to its integer and placed in the query text; {0} is filled in
 			// by the factory with the entity alias.
 			IList<IGood> Templist = FlourGoodFactory.GetBizList("{0}.ID in (select good.ID from "
 						+ FlourGoodFactory.BizType.ToString() + "  good where good.GoodType=" + (int)xGoodType + ") order by {0}.Code ");
-			buflist = new ArrayList((ICollection)Templist);
-			return buflist;
+			return new ArrayList((ICollection)Templist);
 		}
 		public ISaleGoodNode GetGoodNodeFor(IGood good) {
 			// Only the first leaf linked to the good is returned; null when the good has no node.
-			IList temp = (IList)CSaleGoodFactory.Instance().GetAllLeafList("{0}.BizRef.ID=" + good.ID);
+			IList temp = CSaleGoodFactory.Instance().GetAllLeafList("{0}.BizRef.ID=" + good.ID);
 			if (temp.Count > 0) return (ISaleGoodNode)temp[0];
 			return null;
 
 		}
 		public IList GetGoodTreeForSpicificType(int xGoodTypes) {
 			String Condition = "";
-			IList buflst = (IList)FlourGoodFactory.GetTreeList(Condition, "{0}.ID in (select ID from "
+			return (IList)FlourGoodFactory.GetTreeList(Condition, "{0}.ID in (select ID from "
 						+ FlourGoodFactory.BizType.ToString() + "  where GoodType & " + xGoodTypes + " <>0 ) order by {0}.Code");
-			return buflst;
 		}
 		
 		public static String  GetFarsiWheatAnalysisStage(int i) {

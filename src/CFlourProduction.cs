@@ -270,7 +270,7 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                CFlourProduction fp = dbs.Session.CreateQuery(@"from CFlourProduction wc
+                return dbs.Session.CreateQuery(@"from CFlourProduction wc
                     left join fetch wc.Items i
                   
                     where   wc.ID=:xID")
@@ -278,9 +278,6 @@ namespace Solvorio.Flour
                     .SetResultTransformer(new NHibernate.Transform.DistinctRootEntityResultTransformer())
                     .SetMaxResults(1)
                     .UniqueResult<CFlourProduction>();
-
-            
-                return fp;
             }
             catch (Exception)
             {
@@ -357,7 +354,7 @@ namespace Solvorio.Flour
      public int GoodID
      {
          get { return (Good != null) ? Good.ID : 0; }
-         set { Good = (IGood)(CFlourMgr.Instance().FlourGoodFactory.GetBiz("{0}.ID=" + Convert.ToInt32(value))); }
+         set { Good = (IGood)(CFlourMgr.Instance().FlourGoodFactory.GetBiz("{0}.ID=" + value)); }
      }
 
      public string GoodCodeText
@@ -540,16 +537,16 @@ namespace Solvorio.Flour
                 // A new withdrawal document is created when none exists, or when it is unsaved and
                 // has no stock. An unsaved one that has a stock is recreated on that same stock. A
                 // saved document is reused.
-                if (InvDocWheat == null  || ((CPersistable)InvDocWheat).IsNew && InvDocWheat.Stock == null)
+                if (InvDocWheat == null  || InvDocWheat.IsNew && InvDocWheat.Stock == null)
                     InvDocWheat = CInvDoc.New(EInvDocType.OUT, stock, dbs);
-                else if (((CPersistable)InvDocWheat).IsNew)
+                else if (InvDocWheat.IsNew)
                     InvDocWheat = CInvDoc.New(EInvDocType.OUT, InvDocWheat.Stock, dbs);
                 
                 InvDocWheat.DocDate = WheatConsumed.DocDate;
                 InvDocWheat.Items.Clear();
                 // A saved document is moved back to draft before its items are rebuilt.
                 // UpToQtyConfirm then raises it again once the new items are in place.
-                if (!((CPersistable)InvDocWheat).IsNew)
+                if (!InvDocWheat.IsNew)
                     InvDocWheat.DownToDraft(dbs);
                 invVoucherItemWheat = InvDocWheat.NewItem();
                 invVoucherItemWheat.Good = Wheat;
@@ -570,7 +567,7 @@ namespace Solvorio.Flour
                     InvDocCulch = CInvDoc.New(EInvDocType.Receipt, InvDocWheat.Stock, dbs);
                 InvDocCulch.DocDate = WheatConsumed.DocDate;
                 InvDocCulch.Items.Clear();
-                if (!((CPersistable)InvDocCulch).IsNew)
+                if (!InvDocCulch.IsNew)
                     InvDocCulch.DownToDraft(dbs);
                 invVoucherItemCulch = InvDocCulch.NewItem();
                 invVoucherItemCulch.Good = (IGood)CFlourMgr.Instance().GetGoodByType(EGoodType.Culch)[0];

@@ -56,7 +56,7 @@ namespace Solvorio.Flour
         {
             get
             {
-                return UnitID != (int)Good.UnitID;
+                return UnitID != Good.UnitID;
             }
         }
 
@@ -120,13 +120,12 @@ namespace Solvorio.Flour
             DBSession oneSession = new DBSession();
             try
             {
-                IList Permititems = oneSession.Session.CreateQuery(
+                return oneSession.Session.CreateQuery(
                                 @"from CPortPermitItem ppi  where ppi.InvoiceItem  IS NULL 
                              and (ppi.PortDocWeigh - ppi.RejectWeigh)> 0 
                              and  ppi.PortPermit.Validation=:xValid 
                              and ppi.OrderItem.ID= :xOrderItemID")
-                            .SetInt32("xValid", 1).SetInt32("xOrderItemID", ID).List();
-                return Permititems;
+                            .SetInt32("xValid", (int)EValidation.Valid).SetInt32("xOrderItemID", ID).List();
             }
             finally
             {

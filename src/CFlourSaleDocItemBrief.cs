@@ -165,14 +165,13 @@ namespace Solvorio.Flour
 
             // The constructor arguments in the query must follow the constructor's parameter
             // order, and s.class supplies the discriminator that IsInvoiceItem reads.
-            IList<CFlourSaleDocItemBrief> result = session.CreateQuery(
+            return session.CreateQuery(
                 "select  new  CFlourSaleDocItemBrief (f.ID,s.ID,s.GenericDoc.DocNo,s.GenericDoc.DocDate,s.Customer.Person.Name,f.Good.Name,f.Dsc,f.Qty,f.PermitedQty,s.class , f.ExportedQty)  "
                 + " from CFlourSaleDocItem as f left join f.SaleDoc as s "
                 + " where (s.RefSaleDoc is null OR s.RefSaleDoc.ID in(select p.ID from CProforma p)) and s.GenericDoc.DocStatus != " + (int)EDocStatus.Idle
                 +" and s.IsIdle =0  and s.DeliveryStatus="+(int)EDeliveryStatus.Deliverable
                 + " and f.Qty>f.PermitedQty  "
                 ).List<CFlourSaleDocItemBrief>();
-            return result;
 
         }
 

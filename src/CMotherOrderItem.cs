@@ -58,7 +58,7 @@ namespace Solvorio.Flour
         public int CustomerID
         {
             get { return Customer != null ? Customer.ID : 0; }
-            set { Customer = CFlourMgr.Instance().CustomerFactory.GetBiz("{0}.ID=" + Convert.ToInt32(value)); }
+            set { Customer = CFlourMgr.Instance().CustomerFactory.GetBiz("{0}.ID=" + value); }
         }
 
         /// <summary>
@@ -82,11 +82,10 @@ namespace Solvorio.Flour
             {
                 // {0} in the condition stands for the query alias, as in "{0}.ID=5".
                 cnd = string.Format(cnd, "ppi");
-                CMotherOrderItem p = dbs.Session.CreateQuery("from CMotherOrderItem ppi " +
+                return dbs.Session.CreateQuery("from CMotherOrderItem ppi " +
                     " where " + cnd)
                     .SetResultTransformer(NHibernate.Transform.Transformers.DistinctRootEntity)
                     .SetMaxResults(1).UniqueResult<CMotherOrderItem>();
-                return p;
             }
             finally
             {

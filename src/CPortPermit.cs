@@ -949,13 +949,12 @@ namespace Solvorio.Flour
             {
                 // The join fetch repeats the parent row for each item, and DistinctRootEntity
                 // collapses those duplicates.
-                var res = dbs.Session.CreateQuery(@"select pp from CPortPermit pp  
+                return dbs.Session.CreateQuery(@"select pp from CPortPermit pp  
                         left join fetch pp.Items pdis   
                         where pp.Weighing is null and pp.DocDate <= :xNow and pp.Validation=:xValidation")
                         .SetString("xNow", BehDateTime.ShamsiToday())
                         .SetInt32("xValidation", (int)EValidation.Valid)
                         .SetResultTransformer(Transformers.DistinctRootEntity).List<CPortPermit>();
-                return res;
             }
             catch (Exception)
             {
@@ -1009,7 +1008,7 @@ namespace Solvorio.Flour
                 cnd = string.Format(cnd
                                      , "pd");
 
-                CPortPermit res = dbs.Session.CreateQuery(@"from CPortPermit pd 
+                return dbs.Session.CreateQuery(@"from CPortPermit pd 
                     left join fetch pd.Items pdis 
                     left join fetch pd.InvDocProduct.Items 
                     left join fetch pd.InvDocBag.Items 
@@ -1017,7 +1016,6 @@ namespace Solvorio.Flour
                     where " + cnd)
                     .SetResultTransformer(Transformers.DistinctRootEntity)
                     .SetMaxResults(1).UniqueResult<CPortPermit>();
-                return res;
             }
             finally
             {
@@ -1034,12 +1032,11 @@ namespace Solvorio.Flour
                 cnd = string.Format(cnd
                                      , "pd");
 
-                CPortPermit res = xdbs.Session.CreateQuery(@"from CPortPermit pd 
+                return xdbs.Session.CreateQuery(@"from CPortPermit pd 
                     left join fetch pd.Items pdis 
                     where " + cnd)
                     .SetResultTransformer(Transformers.DistinctRootEntity)
                     .SetMaxResults(1).UniqueResult<CPortPermit>();
-                return res;
             }
             finally
             {
@@ -1075,13 +1072,12 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                IList<CWeighing> lst = dbs.Session.CreateQuery(@"from CWeighing c where  c.IsMain=1  and c.IsPort=1 " + 
+                return dbs.Session.CreateQuery(@"from CWeighing c where  c.IsMain=1  and c.IsPort=1 " + 
                   " and c.Validation=" + (int)EValidation.Valid + " and not c.ID in (select pp.Weighing.ID " +
                     " from CPortPermit pp " +
                     " where pp.Validation="+(int)EValidation.Valid+
                     " and pp.Weighing.ID is not null )"  
                     ).List<CWeighing>();
-                return lst;
             }
             finally
             {
@@ -1098,7 +1094,7 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                IList<CWeighing> lst = dbs.Session.CreateQuery(@"from CWeighing c where  c.IsMain=1  and c.IsPort=1 " +
+                return dbs.Session.CreateQuery(@"from CWeighing c where  c.IsMain=1  and c.IsPort=1 " +
                    " and c.Validation=" + (int)EValidation.Valid +
                    " and c.Weigh2 > c.Weigh1 " +
                    " and c.ID in (select pp.Weighing.ID " +
@@ -1107,7 +1103,6 @@ namespace Solvorio.Flour
                     " and pp.Weighing.ID is not null and "+
                     " ((pp.ItemsSumWeighPortDoc=0)and (pp.ItemsSumGunnyPortDoc=0)) )"
                     ).List<CWeighing>();
-                return lst;
             }
             finally
             {
@@ -1126,10 +1121,9 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                IList<CPortPermit> lst = dbs.Session.CreateQuery(@"from CPortPermit p where  p.Validation=" + (int)EValidation.Valid +
+                return dbs.Session.CreateQuery(@"from CPortPermit p where  p.Validation=" + (int)EValidation.Valid +
                     " and p.Weighing is null "
                     ).List<CPortPermit>();
-                return lst;
             }
             finally
             {
@@ -1266,10 +1260,9 @@ namespace Solvorio.Flour
                                        @" f.Good.ID  = " + xPortPermitItem.Good.ID
                 ;
 
-                IList<CFlourSaleDocItemBrief> listRes = dbs.Session.
+                return dbs.Session.
                                        CreateQuery(qry).
                                        List<CFlourSaleDocItemBrief>();
-                return listRes;
             }
             finally
             {

@@ -85,9 +85,8 @@ namespace Solvorio.Flour
             try
             {
                 cnd = string.Format(cnd, "ppi");
-                CPortPermitItem ppi = dbs.Session.CreateQuery("from CPortPermitItem ppi " +
+                return dbs.Session.CreateQuery("from CPortPermitItem ppi " +
                     " where " + cnd).SetResultTransformer(NHibernate.Transform.Transformers.DistinctRootEntity).SetMaxResults(1).UniqueResult<CPortPermitItem>();
-                return ppi;
             }
             finally
             {
@@ -415,7 +414,7 @@ namespace Solvorio.Flour
         {
             get
             {
-                return "/ " + SaleDocDocNo.ToString() +
+                return "/ " + SaleDocDocNo +
                     "    مقدار: " + PortPermitWeigh + ": مشتري:  " + CustomerName;
             }
         }

@@ -28,9 +28,8 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                CPortSource src = (CPortSource)dbs.Session.CreateQuery("From CPortSource d Where d.Code=:xCode")
+                return (CPortSource)dbs.Session.CreateQuery("From CPortSource d Where d.Code=:xCode")
                     .SetInt32("xCode", xCode).UniqueResult();
-                return src;
             }
             finally
             {

@@ -103,8 +103,7 @@ namespace Solvorio.Flour
             DBSession xdbs = new DBSession();
             try
             {
-                IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetPortDocInvDocKindID()).List();
-                return lst;
+                return xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetPortDocInvDocKindID()).List();
             }
             finally
             {
@@ -117,8 +116,7 @@ namespace Solvorio.Flour
             DBSession xdbs = new DBSession();
             try
             {
-                IList lst = xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetBagOutInvDocKindID()).List();
-                return lst;
+                return xdbs.Session.CreateQuery("from CProduction p where p.InvDoc.InvDocKind = :xInvDocKind order by p.DocDate").SetInt32("xInvDocKind", CFlourMgr.Instance().GetBagOutInvDocKindID()).List();
             }
             finally
             {

@@ -20,9 +20,9 @@ namespace Solvorio.Flour
         public void SetCreatorOrEditor()
         {
             if (CreatorUser == null)
-                CreatorUser = AccessMgr.Instance().CurrentUser as CBaseUser;
+                CreatorUser = AccessMgr.Instance().CurrentUser;
             else
-                EditorUser = AccessMgr.Instance().CurrentUser as CBaseUser;
+                EditorUser = AccessMgr.Instance().CurrentUser;
             LastEdit = HBFactory.Instance().GetSQLDateTime();
         }
 

@@ -603,8 +603,7 @@ namespace Solvorio.Flour
 
         public bool HasWheatRcvDoc()
         {
-            Object o = CWheatRcvDoc.GetXByWeighing(ID);
-            return o != null;
+            return CWheatRcvDoc.GetXByWeighing(ID) != null;
         }
 
         /// <summary>

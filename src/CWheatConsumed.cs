@@ -376,13 +376,12 @@ namespace Solvorio.Flour
             try
             {
 
-                CWheatConsumed result = dbs.Session.CreateQuery(@"from CWheatConsumed wc
+                return dbs.Session.CreateQuery(@"from CWheatConsumed wc
                     left join fetch wc.WheatDepoInfoes info
                     left join fetch wc.LineWheatDepoPercents
                     where   wc.ID=:xID")
                                             .SetInt32("xID", xID).SetResultTransformer(NHibernate.Transform.Transformers.DistinctRootEntity)
                                             .SetMaxResults(1).UniqueResult<CWheatConsumed>();
-                return result;
             }
             finally { dbs.Close(); }
         }

@@ -19,8 +19,7 @@ namespace Solvorio.Flour
             DBSession dbs = new Solvorio.Common.DBSession();
             try
             {
-                CWheatDepo odepot = (CWheatDepo)dbs.Get(xType, xID);
-                return odepot;
+                return (CWheatDepo)dbs.Get(xType, xID);
             }
             finally
             {
@@ -47,9 +46,7 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                CWheatDepo wheatDepo = (CWheatDepo)dbs.Session.CreateQuery("From CWheatDepo d Where d.Code=" + System.Convert.ToString(xCode)).UniqueResult();
-                if (wheatDepo == null) return null;
-                return wheatDepo;
+                return (CWheatDepo)dbs.Session.CreateQuery("From CWheatDepo d Where d.Code=" + System.Convert.ToString(xCode)).UniqueResult();
             }
             finally
             {

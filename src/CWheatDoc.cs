@@ -571,12 +571,8 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                CWheatDoc wd = (CWheatDoc)dbs.Session.CreateQuery("From CWheatDoc d Where d.ManualDocNo=:docNo ")
+                return (CWheatDoc)dbs.Session.CreateQuery("From CWheatDoc d Where d.ManualDocNo=:docNo ")
                     .SetString("docNo", xDocNo).SetMaxResults(1).UniqueResult();
-                if (wd == null)
-                    return null;
-                else 
-                    return wd;
             }
             finally
             {
@@ -594,7 +590,7 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                IList wheatDocs =
+                return
                     dbs.Session.CreateQuery(@"select new CWheatDocBrief(wd.ID,wd.ManualDocNo, wd.GenericDoc.DocDate,wd.DocAmount, wd.EnteredAmount ,wd.FlourGoodBase.Name,
                     p.Name ,ps.Name , sub.Name ,wd.BasePrice , wd.WheatDocKind, 
                     wd.WheatType1 ,  wd.WheatType2 ,  wd.WheatType3 ,  wd.WheatType4 ,  wd.WheatType5 ,  wd.WheatType6 ) 
@@ -602,7 +598,6 @@ namespace Solvorio.Flour
                 where  wd.EnteredAmount <  wd.DocAmount  
                 Order By  wd.GenericDoc.DocDate Desc ,wd.ManualDocNo Desc")                           
                         .List();   
-                return wheatDocs;
             }
             finally
             {

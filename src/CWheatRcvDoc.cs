@@ -403,10 +403,7 @@ namespace Solvorio.Flour
             DBSession dbs = new DBSession();
             try
             {
-                CWheatRcvDoc doc = (CWheatRcvDoc)dbs.Session.CreateQuery("From CWheatRcvDoc d Where d.GenericDoc.DocNo=" + Convert.ToString(xDocNo)).SetMaxResults(1).UniqueResult();
-                if (doc == null)
-                    return null;
-                return doc;
+                return (CWheatRcvDoc)dbs.Session.CreateQuery("From CWheatRcvDoc d Where d.GenericDoc.DocNo=" + Convert.ToString(xDocNo)).SetMaxResults(1).UniqueResult();
             }
             finally { dbs.Close(); }
         }

@@ -44,11 +44,11 @@ namespace Solvorio.Flour
                 {
                     // Delivery codes for confirmed documents: 8 means confirmed, 1 deliverable, 2
                     // delivered, and any other value is shown as suspended.
-                    if (DeliveryStatus == 8)
+                    if (DeliveryStatus == (int)EDeliveryStatus.New)
                         return EMixedStatus.Confirm;
-                    else if (DeliveryStatus == 1)
+                    else if (DeliveryStatus == (int)EDeliveryStatus.Deliverable)
                         return EMixedStatus.Deliverable;
-                    else if (DeliveryStatus == 2)
+                    else if (DeliveryStatus == (int)EDeliveryStatus.Delivered)
                         return EMixedStatus.Delivered;
                     else
                         return EMixedStatus.Suspend;

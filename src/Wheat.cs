@@ -773,9 +773,8 @@ using Solvorio.Resource;
           {
               get
               {
-                  bool yestrue = true;
                   // Not voided shows valid, voided shows void.
-                  return IsIdle == false ? "معتبر" : (IsIdle == yestrue ? "باطل" : "");
+                  return IsIdle == false ? "معتبر" : (IsIdle == true ? "باطل" : "");
               }
           }
           public string Date
