@@ -10,11 +10,11 @@ namespace Solvorio.Common
     /// </summary>
     public static class DBOpr
     {
-        public static void DoNonQuerySQL(object xDatabase, string xSql)
+        public static void DoNonQuerySQL(ISessionFactory xDatabase, string xSql)
         {
             try
             {
-                using (ISession s = ((ISessionFactory)xDatabase).OpenSession())
+                using (ISession s = xDatabase.OpenSession())
                 {
                     IDbCommand cmd = s.Connection.CreateCommand();
                     cmd.CommandText = xSql;

@@ -51,7 +51,7 @@ namespace Solvorio.Common
         /// <summary>
         /// What DBOpr needs to run plain SQL against the same database.
         /// </summary>
-        public object Database
+        public ISessionFactory Database
         {
             get { return sessionFactory; }
         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using NHibernate;
 using Solvorio.AccessControl;
 using Solvorio.Common;
 using Solvorio.Flour;
@@ -47,7 +46,7 @@ namespace Solvorio.Flour.Tests
         /// </summary>
         public static long LeftOpen(Action xJob)
         {
-            NHibernate.Stat.IStatistics st = ((ISessionFactory)HBFactory.Instance().Database).Statistics;
+            NHibernate.Stat.IStatistics st = HBFactory.Instance().Database.Statistics;
             st.IsStatisticsEnabled = true;
             long before = st.SessionOpenCount - st.SessionCloseCount;
             xJob();
