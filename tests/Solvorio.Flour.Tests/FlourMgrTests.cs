@@ -19,21 +19,13 @@ namespace Solvorio.Flour.Tests
             TestDb.Init(GetType());
         }
 
-        static T Store<T>(T xObj)
-        {
-            DBSession dbs = new DBSession();
-            dbs.Save(xObj);
-            dbs.Commit();
-            return xObj;
-        }
-
         static T Doc<T>(string xDate, int xNo, EDocStatus xStatus) where T : CFinDoc, new()
         {
             T d = new T();
             d.DocDate = xDate;
             d.DocNo = xNo;
             d.DocStatus = xStatus;
-            return Store(d);
+            return TestDb.Store(d);
         }
 
         // Sets the settings for the body and puts the old values back afterwards (the database is shared).
@@ -93,14 +85,14 @@ namespace Solvorio.Flour.Tests
         {
             AccessMgr am = AccessMgr.Instance();
             CBaseUser saved = am.CurrentUser;
-            CRole role = Store(new CRole { System = "FLOUR", Title = "توزين" });
+            CRole role = TestDb.Store(new CRole { System = "FLOUR", Title = "توزين" });
             role.Actions.Add(CAction.GetByName("VIEW_WEIGH"));
-            Store(role);
+            TestDb.Store(role);
             CAppUser user = new CAppUser { Name = "باسكول" };
             user.Roles.Add(role);
             try
             {
-                am.CurrentUser = Store(user);
+                am.CurrentUser = TestDb.Store(user);
                 Assert.True(am.IsPermitted("VIEW_WEIGH"));
                 Assert.False(am.IsPermitted("DEL_WEIGH"));
                 Assert.False(am.IsPermitted("NO_SUCH_ACTION"));
@@ -170,8 +162,8 @@ namespace Solvorio.Flour.Tests
         public void LedgerAccountCachedUntilIdChanges()
         {
             CFlourMgr m = CFlourMgr.Instance();
-            CAccount a = Store(new CAccount { Code = "1101", Name = "گندم" });
-            CAccount b = Store(new CAccount { Code = "1102", Name = "حمل" });
+            CAccount a = TestDb.Store(new CAccount { Code = "1101", Name = "گندم" });
+            CAccount b = TestDb.Store(new CAccount { Code = "1102", Name = "حمل" });
             Func<CAccount>[] getters = { () => m.GetFlourAccountWheatAmount, () => m.GetFlourAccountCarrierDebt, () => m.GetFlourAccountCredit, () => m.GetFlourAccountPrePayAmount };
             string[] names = { "FlourAccountWheatAmount", "FlourAccountCarrierDebt", "FlourAccountCredit", "FlourAccountPrePayAmount" };
             WithParams(() =>
@@ -201,7 +193,7 @@ namespace Solvorio.Flour.Tests
             CPortSource ps = new CPortSource { Name = "مبدا" + tag, Code = code };
             CTruckType tt = new CTruckType { Name = "تريلي" + tag, StandardWeight = 1, WeighingPrice = 1 };
             foreach (CPersistable p in new CPersistable[] { d2, d1, ps, tt }) p.Save();
-            CCarrier c = Store(new CCarrier { SubSb = Store(new CSubSb { Name = "پيمانكار" + tag, Code = tag }) });
+            CCarrier c = TestDb.Store(new CCarrier { SubSb = TestDb.Store(new CSubSb { Name = "پيمانكار" + tag, Code = tag }) });
 
             IList<CWheatDepo> depos = m.GetCachedWheatDepos();
             Assert.Equal(new[] { d1.ID, d2.ID }, depos.Where(d => d.Name.EndsWith(tag)).Select(d => d.ID));
@@ -223,17 +215,17 @@ namespace Solvorio.Flour.Tests
         public void FarsiTitles()
         {
             Assert.Equal(new[] { "سر والس", "گندم خشك", "خواب 1", "خواب 2", "" }, new[] { 1, 2, 4, 8, 3 }.Select(CFlourMgr.GetFarsiWheatAnalysisStage));
-            Assert.Equal("گندم", CFlourMgr.GetFarsiTitle(typeof(EWheatType1), 0));
-            Assert.Equal(" سخت", CFlourMgr.GetFarsiTitle(typeof(EWheatType2), 2));
-            Assert.Equal("شيشه اي", CFlourMgr.GetFarsiTitle(typeof(EWheatType3), 2));
-            Assert.Equal("سفيد", CFlourMgr.GetFarsiTitle(typeof(EWheatType4), 2));
-            Assert.Equal("پاييزه", CFlourMgr.GetFarsiTitle(typeof(EWheatType5), 2));
-            Assert.Equal("ديمي", CFlourMgr.GetFarsiTitle(typeof(EWheatType6), 2));
-            Assert.Equal("-", CFlourMgr.GetFarsiTitle(typeof(EMixedWheatType), 0));
+            Assert.Equal("گندم", CFlourMgr.GetFarsiTitle(typeof(EWheatType1), (int)EWheatType1.UnKnown));
+            Assert.Equal(" سخت", CFlourMgr.GetFarsiTitle(typeof(EWheatType2), (int)EWheatType2.SAKHT));
+            Assert.Equal("شيشه اي", CFlourMgr.GetFarsiTitle(typeof(EWheatType3), (int)EWheatType3.SHISHEIE));
+            Assert.Equal("سفيد", CFlourMgr.GetFarsiTitle(typeof(EWheatType4), (int)EWheatType4.SEFID));
+            Assert.Equal("پاييزه", CFlourMgr.GetFarsiTitle(typeof(EWheatType5), (int)EWheatType5.PAEEZEH));
+            Assert.Equal("ديمي", CFlourMgr.GetFarsiTitle(typeof(EWheatType6), (int)EWheatType6.DEYM));
+            Assert.Equal("-", CFlourMgr.GetFarsiTitle(typeof(EMixedWheatType), (int)EMixedWheatType.UnKnown));
             Assert.Equal("داخل", CFlourMgr.GetFarsiTitle(typeof(ECargoStatus), (int)ECargoStatus.Entered));
             Assert.Equal("ارفاق", CFlourMgr.GetFarsiTitle(typeof(ECargoMgntStatus), (int)ECargoMgntStatus.TOLERATE));
             Assert.Equal("", CFlourMgr.GetFarsiTitle(typeof(ECargoMgntStatus), (int)ECargoMgntStatus.WheatPND));
-            Assert.Equal("", CFlourMgr.GetFarsiTitle(typeof(EDeliveryStatus), 1));
+            Assert.Equal("", CFlourMgr.GetFarsiTitle(typeof(EDeliveryStatus), (int)EDeliveryStatus.Deliverable));
         }
 
         [Fact]
@@ -258,9 +250,9 @@ namespace Solvorio.Flour.Tests
         {
             var rows = new[]
             {
-                (EDocStatus.Draft, 0, "پيش نويس"), (EDocStatus.Confirmed, 8, "تاييد"), (EDocStatus.Approved, 0, "رسيدگي"),
-                (EDocStatus.Final, 0, "قطعي"), (EDocStatus.Confirmed, 1, "قابل تحويل "), (EDocStatus.Confirmed, 2, "تحويل شده"),
-                (EDocStatus.Confirmed, 4, "مسدود"),
+                (EDocStatus.Draft, 0, "پيش نويس"), (EDocStatus.Confirmed, (int)EDeliveryStatus.New, "تاييد"), (EDocStatus.Approved, 0, "رسيدگي"),
+                (EDocStatus.Final, 0, "قطعي"), (EDocStatus.Confirmed, (int)EDeliveryStatus.Deliverable, "قابل تحويل "), (EDocStatus.Confirmed, (int)EDeliveryStatus.Delivered, "تحويل شده"),
+                (EDocStatus.Confirmed, (int)EDeliveryStatus.Suspend, "مسدود"),
             };
             foreach (var r in rows)
                 Assert.Equal(r.Item3, new FlourSaleDocProxy { DocStatus = (int)r.Item1, DeliveryStatus = r.Item2 }.DeliveryStatusText);
@@ -279,7 +271,7 @@ namespace Solvorio.Flour.Tests
         {
             string form = "frmPortDoc-" + Guid.NewGuid().ToString("N");
             string xml = "<print>" + new string('x', 5000) + "</print>";
-            Store(new CPrintConfig { FormName = form, XmlValue = xml });
+            TestDb.Store(new CPrintConfig { FormName = form, XmlValue = xml });
             CPrintConfig back = ByForm(form);
             Assert.Equal(xml, back.XmlValue);
             back.XmlValue = "<print/>";

@@ -19,11 +19,11 @@ namespace Solvorio.Flour.Tests
         {
             TestDb.Init(GetType());
             if (wheat != null) return;
-            wheat = new CFlourGood { Name = "گندم C", Code = 9301, GoodType = EGoodType.Wheat };
+            wheat = new CFlourGood { Name = "گندم", Code = 9301, GoodType = EGoodType.Wheat };
             wheat.Save();
             wheatLeaf = new CFlourGoodLeaf { Name = wheat.Name, GoodType = EGoodType.Wheat, BizRef = wheat };
             wheatLeaf.Save();
-            CWheatSupplier sup = new CWheatSupplier { Person = new CPerson { Name = "تامين كننده C" } };
+            CWheatSupplier sup = new CWheatSupplier { Person = new CPerson { Name = "تامين كننده" } };
             sup.Save();
             wheatDoc = CWheatDoc.New();
             wheatDoc.DocDate = BehDateTime.ShamsiToday();
@@ -158,7 +158,7 @@ namespace Solvorio.Flour.Tests
         [Fact]
         public void RecordUnloadDepot()
         {
-            CWheatDepo depo = new CWheatDepo { Name = "سيلو C", Code = 9300 + new Random().Next(99) };
+            CWheatDepo depo = new CWheatDepo { Name = "سيلو", Code = 9300 + new Random().Next(99) };
             depo.Save();
             CInComingCargo c = Incoming(ECargoStatus.Entered, ECargoMgntStatus.ACCEPT);
             CUnloadCargo u = CUnloadCargo.New(c.ID);
@@ -177,7 +177,7 @@ namespace Solvorio.Flour.Tests
             t.WeighingPrice = 2000;
             Assert.Null(t.Validate());
 
-            CSubSb sb = new CSubSb { Name = "حمل C " + Plate() };
+            CSubSb sb = new CSubSb { Name = "حمل " + Plate() };
             sb.Save();
             CCarrier carrier = CCarrier.New();
             carrier.SubSb = sb;
@@ -196,18 +196,18 @@ namespace Solvorio.Flour.Tests
             int code = 9400 + new Random().Next(99);
             CPortSource ps = new CPortSource { Code = code };
             Assert.Throws<Exception>(() => ps.Save()); // no name
-            ps.Name = "مبدا C";
+            ps.Name = "مبدا";
             ps.Save();
             Assert.Throws<Exception>(() => new CPortSource { Name = "x", Code = code }.Save());
             Assert.Throws<Exception>(() => new CPortSource { Name = "x" }.Save());
 
-            CWheatDepo depo = new CWheatDepo { Name = "انبار C", Code = code };
+            CWheatDepo depo = new CWheatDepo { Name = "انبار", Code = code };
             depo.Save();
-            Assert.Equal("انبار C", CWheatDepo.GetX(typeof(CWheatDepo), depo.ID).Name);
+            Assert.Equal("انبار", CWheatDepo.GetX(typeof(CWheatDepo), depo.ID).Name);
             Assert.Throws<Exception>(() => new CWheatDepo { Name = "x", Code = code }.Save());
             Assert.Throws<Exception>(() => new CWheatDepo { Code = code + 1 }.Save());
             depo.Save(); // edited with its own code
-            CWheatDepo other = new CWheatDepo { Name = "انبار C2", Code = code + 100 };
+            CWheatDepo other = new CWheatDepo { Name = "انبار 2", Code = code + 100 };
             other.Save();
             other.Code = code;
             Assert.Throws<Exception>(() => other.Save());
@@ -224,7 +224,7 @@ namespace Solvorio.Flour.Tests
             CFlourMgr mgr = CFlourMgr.Instance();
             IBusinessRule rule = mgr.BusinessRule;
             Assert.Contains(mgr.GetGoodByType(EGoodType.Wheat).Cast<CFlourGood>(), x => x.ID == wheat.ID);
-            Assert.Contains(mgr.GetGoodTreeForSpicificType(2).Cast<CFlourGoodNode>(), x => x.ID == wheatLeaf.ID);
+            Assert.Contains(mgr.GetGoodTreeForSpicificType((int)EGoodType.Wheat).Cast<CFlourGoodNode>(), x => x.ID == wheatLeaf.ID);
             Assert.Equal(wheatLeaf.ID, ((CFlourGoodNode)mgr.GetGoodNodeFor(wheat)).ID);
 
             CInComingCargo c = Incoming();
@@ -235,7 +235,7 @@ namespace Solvorio.Flour.Tests
             CWeighing w = rule.FindOrNewWeighing(c.TruckNumber, null, true);
             Assert.True(w.IsNew);
             Assert.Equal(c.ID, w.Cargo.ID);
-            Assert.Equal(((CFlourGoodNode)mgr.GetGoodTreeForSpicificType(2)[0]).ID, ((CFlourGoodNode)w.Good).ID);
+            Assert.Equal(((CFlourGoodNode)mgr.GetGoodTreeForSpicificType((int)EGoodType.Wheat)[0]).ID, ((CFlourGoodNode)w.Good).ID);
             Assert.Equal(wheatDoc.WheatSupplier.Person.ID, w.PersonID);
             w.Weigh1 = 40000;
             w.Save();

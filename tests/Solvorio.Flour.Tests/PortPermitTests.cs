@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Solvorio.Flour.Tests
 {
-    /// <summary>Area G: loading permits, exit documents and billing what was loaded.</summary>
+    /// <summary>Loading permits, exit documents and billing what was loaded.</summary>
     public class PortPermitTests
     {
         static CFlourGood flour, bag;
@@ -26,9 +26,9 @@ namespace Solvorio.Flour.Tests
             if (flour != null) return;
             CGoodUnit kg = new CGoodUnit { Name = "كيلوگرم" };
             kg.Save();
-            bag = new CFlourGood { Name = "كيسه G", Code = -900001, GoodType = EGoodType.Bag, Unit = kg };
+            bag = new CFlourGood { Name = "كيسه", Code = -900001, GoodType = EGoodType.Bag, Unit = kg };
             bag.Save();
-            flour = new CFlourGood { Name = "آرد G", Code = -900002, GoodType = EGoodType.Flour, Unit = kg, UnitRatio = 1 };
+            flour = new CFlourGood { Name = "آرد", Code = -900002, GoodType = EGoodType.Flour, Unit = kg, UnitRatio = 1 };
             flour.Save();
             foreach (CFlourGood g in new[] { flour, bag })
             {
@@ -39,7 +39,7 @@ namespace Solvorio.Flour.Tests
             new CFlourGoodLeaf { Name = flour.Name, GoodType = EGoodType.Flour, BizRef = flour }.Save();
             packing = new CPacking { Name = "كيسه 50", QtyInVase = 50, VaseInPack = 1, PackingGood = bag };
             packing.Save();
-            customer = new CFlourCustomer { Code = 900, Person = new CPerson { Name = "مشتري G" } };
+            customer = new CFlourCustomer { Code = 900, Person = new CPerson { Name = "مشتري" } };
             customer.Save();
             foreach (string name in new[] { "FlourPortDocInvDocKindID", "FlourBagOutInvDocKindID" })
             {

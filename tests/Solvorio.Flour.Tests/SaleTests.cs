@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Solvorio.Flour.Tests
 {
-    /// <summary>Area F: flour sale orders, retail, bulk and reject invoices, mother orders.</summary>
+    /// <summary>Flour sale orders, retail, bulk and reject invoices, mother orders.</summary>
     public class SaleTests
     {
         static CGoodUnit unit;

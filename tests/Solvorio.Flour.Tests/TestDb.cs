@@ -41,6 +41,14 @@ namespace Solvorio.Flour.Tests
             owner = xOwner;
         }
 
+        public static T Store<T>(T xObj)
+        {
+            DBSession dbs = new DBSession();
+            dbs.Save(xObj);
+            dbs.Commit();
+            return xObj;
+        }
+
         /// <summary>
         /// How many database sessions a job opens and leaves open.
         /// </summary>

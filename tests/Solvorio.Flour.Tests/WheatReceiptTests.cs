@@ -21,14 +21,6 @@ namespace Solvorio.Flour.Tests
             TestDb.Init(GetType());
         }
 
-        static T Put<T>(T x)
-        {
-            DBSession dbs = new DBSession();
-            dbs.Save(x);
-            dbs.Commit();
-            return x;
-        }
-
         /// <summary>
         /// The settings the receipt reads (carrier-debt account as given, or none) and the first
         /// wheat good, with a unit, a stock that holds it and a leaf in the good tree.
@@ -37,12 +29,12 @@ namespace Solvorio.Flour.Tests
         {
             if (wheatAcc == null)
             {
-                wheatAcc = Put(new CAccount { Name = "موجودي گندم", LogDocNo = 9101 });
-                creditAcc = Put(new CAccount { Name = "بستانكاران", LogDocNo = 9102 });
-                carrierAcc = Put(new CAccount { Name = "بدهي حمل", LogDocNo = 9103 });
-                prePayAcc = Put(new CAccount { Name = "پيش پرداخت", LogDocNo = 9104 });
-                wheatKind = Put(new CInvDocKind { Name = "رسيد گندم", Type = EInvDocType.Input });
-                bagKind = Put(new CInvDocKind { Name = "رسيد كيسه", Type = EInvDocType.IND_ADJUSTMENT });
+                wheatAcc = TestDb.Store(new CAccount { Name = "موجودي گندم", LogDocNo = 9101 });
+                creditAcc = TestDb.Store(new CAccount { Name = "بستانكاران", LogDocNo = 9102 });
+                carrierAcc = TestDb.Store(new CAccount { Name = "بدهي حمل", LogDocNo = 9103 });
+                prePayAcc = TestDb.Store(new CAccount { Name = "پيش پرداخت", LogDocNo = 9104 });
+                wheatKind = TestDb.Store(new CInvDocKind { Name = "رسيد گندم", Type = EInvDocType.Input });
+                bagKind = TestDb.Store(new CInvDocKind { Name = "رسيد كيسه", Type = EInvDocType.IND_ADJUSTMENT });
             }
             Param.SetParam("WheatINInvDocKindID", wheatKind.ID.ToString());
             Param.SetParam("FlourBagInInvDocKindID", bagKind.ID.ToString());
@@ -52,15 +44,15 @@ namespace Solvorio.Flour.Tests
             Param.SetParam("FlourAccountPrePayAmount", "");
             Param.SetParam("WheatAllowedDiffWeigh", "2");
             CFlourGood g = (CFlourGood)CFlourMgr.Instance().GetGoodByType(EGoodType.Wheat).Cast<object>().FirstOrDefault()
-                ?? Put(new CFlourGood { Name = "گندم", Code = 1, GoodType = EGoodType.Wheat, Unit = Put(new CGoodUnit { Name = "كيلوگرم" }) });
+                ?? TestDb.Store(new CFlourGood { Name = "گندم", Code = 1, GoodType = EGoodType.Wheat, Unit = TestDb.Store(new CGoodUnit { Name = "كيلوگرم" }) });
             if (CInventoryMgr.Instance().GetStocks(g).Count == 0)
             {
                 CStock s = new CStock { Name = "انبار گندم" };
                 s.Goods.Add(g);
-                Put(s);
+                TestDb.Store(s);
             }
             if (CFlourMgr.Instance().GetGoodTreeForSpicificType((int)EGoodType.Wheat).Count == 0)
-                Put(new CFlourGoodLeaf { Name = g.Name, GoodType = EGoodType.Wheat, BizRef = g });
+                TestDb.Store(new CFlourGoodLeaf { Name = g.Name, GoodType = EGoodType.Wheat, BizRef = g });
             return g;
         }
 
@@ -76,11 +68,11 @@ namespace Solvorio.Flour.Tests
             wd.ManualDocNo = u;
             wd.DocDate = BehDateTime.ShamsiToday();
             wd.WheatDocKind = xKind;
-            wd.WheatSupplier = Put(new CWheatSupplier { Person = new CPerson { Name = "فروشنده " + u }, SubSb = Put(new CSubSb { Name = "فروشنده " + u, Code = "S" + u }) });
+            wd.WheatSupplier = TestDb.Store(new CWheatSupplier { Person = new CPerson { Name = "فروشنده " + u }, SubSb = TestDb.Store(new CSubSb { Name = "فروشنده " + u, Code = "S" + u }) });
             wd.DocAmount = 1000000;
             wd.BasePrice = 100;
             wd.TransportCost = xKiloTrans;
-            if (xKiloTrans > 0) wd.Carrier = Put(new CCarrier { SubSb = Put(new CSubSb { Name = "حمل " + u, Code = "C" + u }) });
+            if (xKiloTrans > 0) wd.Carrier = TestDb.Store(new CCarrier { SubSb = TestDb.Store(new CSubSb { Name = "حمل " + u, Code = "C" + u }) });
             wd.Save();
             CInComingCargo cg = CInComingCargo.New();
             cg.TruckNumber = "12ع" + u;
@@ -101,7 +93,7 @@ namespace Solvorio.Flour.Tests
             w.Weigh1 = 32000;
             w.Save();
             CUnloadCargo un = CUnloadCargo.New(cg.ID);
-            un.WheatDepo = Put(new CWheatDepo { Code = 700000 + seq, Name = "سيلو " + u });
+            un.WheatDepo = TestDb.Store(new CWheatDepo { Code = 700000 + seq, Name = "سيلو " + u });
             un.Save();
             w = rule.FindOrNewWeighing(cg.TruckNumber, null, true);
             w.Weigh2 = 12000;
@@ -203,10 +195,10 @@ namespace Solvorio.Flour.Tests
         public void ReceiveBags()
         {
             Setup();
-            CFlourGood bag = Put(new CFlourGood { Name = "كيسه", GoodType = EGoodType.Bag, Unit = Put(new CGoodUnit { Name = "عدد" }) });
+            CFlourGood bag = TestDb.Store(new CFlourGood { Name = "كيسه", GoodType = EGoodType.Bag, Unit = TestDb.Store(new CGoodUnit { Name = "عدد" }) });
             CStock s = new CStock { Name = "انبار كيسه" };
             s.Goods.Add(bag);
-            Put(s);
+            TestDb.Store(s);
             CBagInvDoc d = new CBagInvDoc { Date = BehDateTime.ShamsiToday(), BagGood = bag, GunyCount = 120 };
             d.Save();
             CBagInvDoc back = CBagInvDoc.GetX(d.ID);
@@ -302,7 +294,7 @@ namespace Solvorio.Flour.Tests
             // A prepaid balance of the supplier (500,000 up to today) is credited back first.
             CWheatRcvDoc p = Receive(Truck());
             Param.SetParam("FlourAccountPrePayAmount", prePayAcc.ID.ToString());
-            Put(new CGenLdItem { Account = prePayAcc, SubSb = p.WheatSupplier.SubSb, Debit = 500000, ItemDate = p.DocDate });
+            TestDb.Store(new CGenLdItem { Account = prePayAcc, SubSb = p.WheatSupplier.SubSb, Debit = 500000, ItemDate = p.DocDate });
             p.Save();
             p = CWheatRcvDoc.GetX(p.ID);
             Balanced(p, 2000000);
