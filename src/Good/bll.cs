@@ -1,4 +1,4 @@
-// The goods business-logic namespace: src imports it (CPortPermitBrief.cs) but uses no type from it.
+// The goods business-logic namespace: CPortPermitBrief.cs imports it but uses no type from it.
 namespace Solvorio.Good.bll
 {
 }

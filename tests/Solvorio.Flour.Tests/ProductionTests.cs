@@ -19,7 +19,7 @@ namespace Solvorio.Flour.Tests
             TestDb.Init(GetType());
         }
 
-        // The first good of a type (as src picks it), made with a stock holding it when there is none.
+        // The first good of a type (as the module picks it), made with a stock holding it when there is none.
         static CFlourGood Good(EGoodType xType)
         {
             var list = CFlourMgr.Instance().GetGoodByType(xType);

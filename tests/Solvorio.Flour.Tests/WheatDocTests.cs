@@ -44,7 +44,7 @@ namespace Solvorio.Flour.Tests
             return d;
         }
 
-        // A receipt of the document with its first weighing only, saved through src's receipt Save.
+        // A receipt of the document with its first weighing only, saved through the receipt's own Save.
         static CWheatRcvDoc Receipt(CWheatDoc xDoc, double xAmount, EValidation xValidation)
         {
             CWeighing w = CWeighing.New();
