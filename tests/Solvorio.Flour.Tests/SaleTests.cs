@@ -68,9 +68,7 @@ namespace Solvorio.Flour.Tests
             ppi.PortPermitWeigh = ppi.PortDocWeigh = xWeigh;
             ppi.RejectWeigh = xReject;
             pp.Items.Add(ppi);
-            DBSession dbs = new DBSession();
-            dbs.Save(pp);
-            dbs.Commit();
+            TestDb.Store(pp);
             return ppi;
         }
 

@@ -138,9 +138,7 @@ namespace Solvorio.Flour.Tests
 
             CWeighing rcvWeighing = WeighOut(WeighIn("44ب444-45", 30000), 10000);
             CWheatRcvDoc rcv = new CWheatRcvDoc { Weigh = rcvWeighing, Validation = EValidation.Valid };
-            DBSession dbs = new DBSession();
-            dbs.Save(rcv);
-            dbs.Commit();
+            TestDb.Store(rcv);
             Assert.True(rcvWeighing.HasWheatRcvDoc());
             Assert.Equal(rcv.ID, ((CWheatRcvDoc)rcvWeighing.UsedBy()).ID);
             Assert.Contains(CWeighing.GetAppUser(), u => u.ID == Solvorio.AccessControl.AccessMgr.Instance().CurrentUser.ID);
@@ -179,9 +177,7 @@ namespace Solvorio.Flour.Tests
             w.DateTime1 = DateTime.Now;
             w.Weigh2 = 12000;
             w.DateTime2 = DateTime.Now;
-            DBSession dbs = new DBSession();
-            dbs.Save(w.Good);
-            dbs.Commit();
+            TestDb.Store(w.Good);
             w.Save();
             Assert.False(w.IsPort);
             Assert.Contains(new CStandardBizRule().GetWeighingForNewWheatRcv(), x => x.ID == w.ID);
